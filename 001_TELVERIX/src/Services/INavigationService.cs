@@ -1,0 +1,19 @@
+namespace TELVERIX.Services
+{
+    /// <summary>
+    /// Page navigation; channel and video pages take their own parameter types.
+    /// </summary>
+    public interface INavigationService
+    {
+        void NavigateToStartupPage();
+        void NavigateBack();
+        void NavigateToHomePage();
+        void NavigateToChannelPage(NavigateToChannelParam channelId);
+        void NavigateToVideoPage(NavigateToVideoParam param);
+
+        void DisplayChangeLogAsync();
+
+        void NavigateToSearchPage();
+        void NavigateToDonationPage();
+    }
+}

@@ -1,0 +1,15 @@
+namespace TELVERIX.Services
+{
+    public enum SyncTrigger
+    {
+        _12Hours = 0,
+        _24Hours,
+        _48Hours,
+        _7Days,
+        /// <summary>
+        /// Set explicitly to 5, so 4 is unused and is treated as 12 hours by the minimum-delay
+        /// switch.
+        /// </summary>
+        _Manually = 5
+    }
+}

@@ -1,0 +1,25 @@
+using System.Threading.Tasks;
+using TELVERIX.Domain;
+
+namespace TELVERIX.DataAccess
+{
+    /// <summary>
+    /// Resolves a video's channel through the video's playlist, which is matched against the
+    /// channel's uploads playlist.
+    /// </summary>
+    public class GetChannelInfoForVideoIdQuery : Infra.StandardQueryBase
+    {
+        private readonly string _videoId;
+
+        public GetChannelInfoForVideoIdQuery(string videoId){
+            _videoId = videoId;
+        }
+
+        public async Task<ChannelInfo> ExecuteAsync(){
+            Video video = await DbConnectionAsync.Table<Video>().Where(vid=>vid.Id == _videoId).FirstOrDefaultAsync().ConfigureAwait(false);
+            // If the video is not in the local database, video is null and this line throws a
+            // NullReferenceException.
+            return await DbConnectionAsync.Table<ChannelInfo>().Where(ci => ci.UploadedVideoPlaylistId == video.PlaylistId).FirstOrDefaultAsync().ConfigureAwait(false); ;
+        }
+    }
+}
