@@ -18,7 +18,7 @@ namespace TELVERIX.DataAccess
 
         protected override string BaseUrl
         {
-            get { return "https://www.googleapis.com/oauth2/v1/userinfo"; }
+            get { return ServerRoot + "oauth2/v1/userinfo"; }
         }
 
         protected override Task<UserInfo> ExecuteLocalAsync()

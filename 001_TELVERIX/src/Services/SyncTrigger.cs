@@ -10,6 +10,10 @@ namespace TELVERIX.Services
         /// Set explicitly to 5, so 4 is unused and is treated as 12 hours by the minimum-delay
         /// switch.
         /// </summary>
-        _Manually = 5
+        _Manually = 5,
+        /// <summary>
+        /// The default setting; the minimum-delay switch has no case for it, so it waits 12 hours.
+        /// </summary>
+        SynchroniseWhenNewVideoDetected
     }
 }

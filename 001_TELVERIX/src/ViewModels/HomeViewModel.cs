@@ -364,7 +364,9 @@ namespace TELVERIX.ViewModels
 
         private void GenerateKeyForGroupWithVideoToSee(ObservableKeyedList<string, SubscriptionItemViewModel> grp)
         {
-            grp.Key = string.Format(Strings.Home_GroupWithVideoToSeeFormat, grp.Count, grp.Count > 1 ? "S" : "");
+            var videoLeft = grp.Sum(i => i.InfoOnHome.VideoLeftToWatch);
+            grp.Key = string.Format(Strings.Home_GroupWithVideoToSeeFormat, grp.Count, grp.Count > 1 ? "S" : "", videoLeft, videoLeft > 1 ? "S" : "",
+                grp.Min(i => i.InfoOnHome.VideoLeftToWatch), grp.Max(i => i.InfoOnHome.VideoLeftToWatch));
         }
 
 

@@ -54,7 +54,12 @@ namespace TELVERIX.DataAccess.Infra
         protected bool DumpAnswer { get; set; }
 
         #region URL Management
-        protected virtual string BaseUrl { get { return "https://www.googleapis.com/youtube/v3/"; } }
+        protected virtual string BaseUrl { get { return ServerRoot + "youtube/v3/"; } }
+
+        /// <summary>
+        /// Root of Google's API servers, from the ServerRoot setting when one is stored.
+        /// </summary>
+        protected static string ServerRoot => CrossSettings.Current.GetValueOrDefault("ServerRoot", "https://www.googleapis.com/");
 
         protected static LoginQueryResponse AccessTokenInfo { get; set; }
         /// <summary>

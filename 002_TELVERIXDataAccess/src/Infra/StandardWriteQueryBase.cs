@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace TELVERIX.DataAccess.Infra
 {
@@ -13,6 +14,19 @@ namespace TELVERIX.DataAccess.Infra
             DisableWriteToPersistentCache = true;
             DisableReadFromCache = true;
             DisableEtagManagement = true;
+        }
+
+        /// <summary>
+        /// A write has no local result, and it saves what it changes itself.
+        /// </summary>
+        protected override Task<T> ExecuteLocalAsync()
+        {
+            return Task.FromResult<T>(null);
+        }
+
+        protected override Task SaveLocalAsync(T toSave)
+        {
+            return Task.FromResult(true);
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace TELVERIX.DataAccess.Login
 
         protected override string BaseUrl
         {
-            get { return "https://www.googleapis.com/oauth2/v4/token"; }
+            get { return ServerRoot + "oauth2/v4/token"; }
         }
 
         protected override string UriSuffix

@@ -17,7 +17,7 @@ namespace TELVERIX.DataAccess.Login
         static TaskCompletionSource<bool> _refreshTokenQueryTcs;
         static readonly object _Locker = new object();
 
-        protected override string BaseUrl { get { return "https://www.googleapis.com/oauth2/v4/token"; } }
+        protected override string BaseUrl { get { return ServerRoot + "oauth2/v4/token"; } }
 
         protected override string UriSuffix { get { return ""; } }
 

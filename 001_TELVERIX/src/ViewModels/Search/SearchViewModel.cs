@@ -5,7 +5,6 @@ using TELVERIX.Domain;
 using System;
 using System.Threading.Tasks;
 using TELVERIX.MVVM.NavigationFramework;
-using TELVERIX.DataAccess.Authentication;
 using TELVERIX.Services;
 
 namespace TELVERIX.ViewModels.Search
