@@ -86,6 +86,10 @@ namespace TELVERIX.DataAccess
                 GetParameters[PageTokenParameterName] = nextPageToken;
             }
 
+            // The new videos come with those already stored, so callers get the whole playlist.
+            if (toReturn != null && latestPi != null)
+                toReturn.AddRange((await ExecuteLocalAsync().ConfigureAwait(false)).Where(v => toReturn.All(n => n.Id != v.Id)));
+
             return toReturn;
         }
 

@@ -31,8 +31,10 @@ namespace TELVERIX.DataAccess
         /// </summary>
         public SearchForChannelQuery(string searchTerm, string pageToken = "")
         {
-            // Search results are never written to the persistent cache.
+            // Search results are never written to the persistent cache, so a "not modified"
+            // answer would have nothing to read back: no ETag is sent.
             DisableWriteToPersistentCache = true;
+            DisableEtagManagement = true;
 
             GetParameters.Add("part", "snippet");
             GetParameters.Add("q", searchTerm);
