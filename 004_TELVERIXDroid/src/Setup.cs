@@ -14,6 +14,8 @@ namespace TELVERIX.Droid
     {
 		private static bool _isInitialized;
 
+		public const string ClientId = "YOUR_GOOGLE_SIGNIN_CLIENT_ID.apps.googleusercontent.com";
+
 		public static void Initialize()
         {
 			string appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
@@ -23,7 +25,7 @@ namespace TELVERIX.Droid
 			}
 
 			StandardQueryBase.SetAppValues(appDataFolder, 
-                                           "YOUR_GOOGLE_SIGNIN_CLIENT_ID.apps.googleusercontent.com", 
+                                           ClientId, 
                                            "YOUR_GOOGLE_SIGNIN_CLIENT_SECRET",
                                            new AndroidVideoWatchedStorageService());
 

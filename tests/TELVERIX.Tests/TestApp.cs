@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using Device;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -8,8 +10,9 @@ namespace TELVERIX.Tests
 {
     /// <summary>
     /// The app's classes keep their state in statics (data folder, caches, services), so every
-    /// in-process test shares one started app with its own data folder, talking to one
-    /// replacement server.
+    /// in-process test shares one app, started on the phone stand-in as the device program does
+    /// (its [Application] class, Setup.Initialize), with its own data folder, talking to one
+    /// replacement server. No activity is launched.
     /// </summary>
     static class TestApp
     {
@@ -30,13 +33,11 @@ namespace TELVERIX.Tests
         static string Start()
         {
             var dataDir = Path.Combine(Path.GetTempPath(), "telverix-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dataDir);
-            // Settings and the seen-videos store sit under HOME, as on the device.
-            Environment.SetEnvironmentVariable("HOME", dataDir);
             _Server = TestServer.StartAsync().GetAwaiter().GetResult();
-            Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("ServerRoot", _Server.Root);
-            Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("AccountsRoot", _Server.Root);
-            DataAccess.Infra.StandardQueryBase.SetAppValues(dataDir, "client", "secret", null);
+            Phone.Boot(dataDir, new[] { "ServerRoot=" + _Server.Root, "AccountsRoot=" + _Server.Root });
+            new Thread(Phone.Run) { IsBackground = true }.Start();
+            // Returns once the application has started.
+            Phone.OnMainThread(() => { });
             return dataDir;
         }
     }

@@ -22,7 +22,7 @@ namespace TELVERIX.Helpers.WeakSubscription
             _eventInfo = typeof(TSource).GetEvent(eventName);
             _target = new WeakReference(handler.Target);
             _method = handler.Method;
-            var relayMethod = GetType().GetMethod(nameof(OnSourceEvent), BindingFlags.Instance | BindingFlags.NonPublic);
+            var relayMethod = typeof(WeakEventSubscription<TSource, TArgs>).GetMethod(nameof(OnSourceEvent), BindingFlags.Instance | BindingFlags.NonPublic);
             _relay = Delegate.CreateDelegate(_eventInfo.EventHandlerType, this, relayMethod);
             _eventInfo.AddEventHandler(source, _relay);
         }

@@ -6,6 +6,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using TELVERIX.Helpers;
+using IOC = TELVERIX.Helpers.IOC;
 using TELVERIX.Helpers.WeakSubscription;
 using TELVERIX.Services;
 

@@ -24,20 +24,20 @@ namespace TELVERIX.Droid.Controls
         internal static Lazy<Typeface> TypefaceToUse = new Lazy<Typeface>(InitTypeFace);
         private static Typeface InitTypeFace()
         {
-            // Multiplies FontSizeFactor by the chosen size. Starting from 1, Large gives 1.1, so
+            // Multiplies FontSizeFactor by the chosen size. Starting from 1, Big gives 1.1, so
             // 20 px text becomes 22 px. A size not listed leaves the factor unchanged.
             switch (LocalSettingsService.UI_FontSize)
             {
-                case TelverixFontSize.Small:
+                case TelverixFontSize.ExtraSmall:
                     FontSizeFactor *= 0.75f;
                     break;
-                case TelverixFontSize.Medium:
+                case TelverixFontSize.Small:
                     FontSizeFactor *= 0.9f;
                     break;
-                case TelverixFontSize.Large:
+                case TelverixFontSize.Big:
                     FontSizeFactor *= 1.1f;
                     break;
-                case TelverixFontSize.VeryLarge:
+                case TelverixFontSize.Bigger:
                     FontSizeFactor *= 1.25f;
                     break;
             }

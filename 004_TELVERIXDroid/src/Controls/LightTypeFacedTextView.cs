@@ -24,20 +24,20 @@ namespace TELVERIX.Droid.Controls
         internal static Lazy<Typeface> TypefaceToUse = new Lazy<Typeface>(InitTypeFace);
         private static Typeface InitTypeFace()
         {
-            // FontSizeFactor is multiplied by the chosen size. From 1, VeryLarge gives 1.25, so 16
+            // FontSizeFactor is multiplied by the chosen size. From 1, Bigger gives 1.25, so 16
             // px text becomes 20 px. Unlisted sizes leave it as is.
             switch (LocalSettingsService.UI_FontSize)
             {
-                case TelverixFontSize.Small:
+                case TelverixFontSize.ExtraSmall:
                     FontSizeFactor *= 0.75f;
                     break;
-                case TelverixFontSize.Medium:
+                case TelverixFontSize.Small:
                     FontSizeFactor *= 0.9f;
                     break;
-                case TelverixFontSize.Large:
+                case TelverixFontSize.Big:
                     FontSizeFactor *= 1.1f;
                     break;
-                case TelverixFontSize.VeryLarge:
+                case TelverixFontSize.Bigger:
                     FontSizeFactor *= 1.25f;
                     break;
             }

@@ -24,20 +24,20 @@ namespace TELVERIX.Droid.Controls
         internal static Lazy<Typeface> TypefaceToUse = new Lazy<Typeface>(InitTypeFace);
         private static Typeface InitTypeFace()
         {
-            // Scales FontSizeFactor by the chosen size. From 1, Small gives 0.75, so 16 px text
+            // Scales FontSizeFactor by the chosen size. From 1, ExtraSmall gives 0.75, so 16 px text
             // becomes 12 px. Other sizes keep the factor as it is.
             switch (LocalSettingsService.UI_FontSize)
             {
-                case TelverixFontSize.Small:
+                case TelverixFontSize.ExtraSmall:
                     FontSizeFactor *= 0.75f;
                     break;
-                case TelverixFontSize.Medium:
+                case TelverixFontSize.Small:
                     FontSizeFactor *= 0.9f;
                     break;
-                case TelverixFontSize.Large:
+                case TelverixFontSize.Big:
                     FontSizeFactor *= 1.1f;
                     break;
-                case TelverixFontSize.VeryLarge:
+                case TelverixFontSize.Bigger:
                     FontSizeFactor *= 1.25f;
                     break;
             }

@@ -104,12 +104,12 @@ namespace TELVERIX.Droid.Controls
                     labelText = Strings.SyncStatusDisplay_Extra;
                     break;
 
-                case SyncProgress.FailedSynchronizationsBecauseOfGoogle:
+                case SyncProgress.FailureBecauseOfGoogle:
                     labelText = Strings.SyncStatusDisplay_FailureBecauseOfGoogle;
                     foreGroundColor = _errorColor.Value;
                     break;
 
-                case SyncProgress.Failed:
+                case SyncProgress.Failure:
                     labelText = Strings.SyncStatusDisplay_Failure;
                     foreGroundColor = _errorColor.Value;
                     break;

@@ -219,7 +219,7 @@ namespace TELVERIX.Droid.Services
             var appInfo = pm.GetPackageInfo(context.ApplicationContext.PackageName, 0);
             var version = appInfo.VersionCode;
 
-            var messageToDisplay = string.Format(Strings.About_DescriptionFormat, version);
+            var messageToDisplay = string.Format(Strings.About_DescriptionFormat, "CHANNEL TRACKER", version, "telverix@contact.example", Strings.Global_FacebookPage, "https://www.facebook.com/ChannelTrackerYouTube");
             // The three blank lines add space below the description inside the dialog.
             messageToDisplay += System.Environment.NewLine + System.Environment.NewLine + System.Environment.NewLine;
 

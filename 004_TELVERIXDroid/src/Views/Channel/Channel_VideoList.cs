@@ -1,7 +1,6 @@
 using System;
 
 using Android.Content.Res;
-using Android.Media;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V7.Widget;
@@ -18,8 +17,6 @@ using System.ComponentModel;
 using Android.Widget;
 using Square.Picasso;
 using GoogleAnalytics;
-using TELVERIX.DataServices.Managers;
-using TELVERIX.DataServices.Services;
 using TELVERIX.Domain;
 using TELVERIX.Enumerables;
 using TELVERIX.Services;
