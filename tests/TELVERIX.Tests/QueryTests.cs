@@ -20,12 +20,6 @@ namespace TELVERIX.Tests
     /// </summary>
     public class QueryTests
     {
-        static async Task SignInAsync()
-        {
-            var (code, redirectUri) = await TestApp.Server.GetAuthorizationCodeAsync();
-            await new LoginQuery(code, redirectUri).ExecuteAsync();
-        }
-
         static LoginQueryResponse SavedToken() =>
             JsonConvert.DeserializeObject<LoginQueryResponse>(CrossSettings.Current.GetValueOrDefault("AccessTokenCachedKey", ""));
 
@@ -40,7 +34,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task SignIn_SavesTheToken_AndARefreshGivesANewTokenTheServerAccepts()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             Assert.True(LoginQuery.TryConnectOffline(false));
             var before = SavedToken();
 
@@ -56,7 +50,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task Synchronisation_ReadsSubscriptionsChannelsAndAllUploads_ThenBuildsTheHome()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
 
             var subscriptions = await new GetSubscriptionsQuery { DisableReadFromCache = true }.ExecuteAsync();
             Assert.Contains(subscriptions, s => s.ChannelId == TestServer.CatsId && s.Title == "Cat Corner" && s.TotalItemCount == 3);
@@ -88,7 +82,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task PlaylistItems_AReadOfOnlyTheNewVideosStillGivesTheWholePlaylist()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             await new GetPlaylistItemItemsQuery("UUcats") { DisableReadFromCache = true }.ExecuteAsync();
 
             var videos = await new GetPlaylistItemItemsQuery("UUcats") { DisableReadFromCache = true }.ExecuteAsync();
@@ -99,7 +93,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task SearchForChannel_PagesThroughAllMatches()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
 
             var first = await new SearchForChannelQuery("Science Lab") { DisableReadFromCache = true }.ExecuteAsync();
             Assert.Equal(50, first.Results.Count);
@@ -120,7 +114,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task AddSubscription_IsInTheNextSubscriptionsRead()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             var before = await new GetSubscriptionsQuery { DisableReadFromCache = true }.ExecuteAsync();
             if (before.Any(s => s.ChannelId == TestServer.TrailId))
                 return;
@@ -136,7 +130,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task Playlists_CreateList_AddAndDeleteAnItem_AndASecondDeleteOfAGoneItemStillDropsTheLocalRow()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             var title = "Watch later " + Guid.NewGuid().ToString("N");
             var before = await new GetPlaylistsQuery { DisableReadFromCache = true }.ExecuteAsync();
 
@@ -164,7 +158,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task NotModifiedAnswer_GivesTheCachedChannel()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             await StandardQueryBase.EnsureInitAsync();
             await HttpQueryBase.ClearEtagsForQueryAsync<GetChannelInfoQuery>();
             var first = new GetChannelInfoQuery(TestServer.CatsId) { DisableReadFromCache = true };
@@ -182,7 +176,7 @@ namespace TELVERIX.Tests
         [Fact]
         public async Task UnauthorizedAnswer_RaisesAuthorizationLost_Disconnects_AndThrows()
         {
-            await SignInAsync();
+            await TestApp.SignInAsync();
             var lost = 0;
             EventHandler onLost = (sender, e) => lost++;
             var otherServer = await TestServer.StartAsync();
@@ -201,7 +195,7 @@ namespace TELVERIX.Tests
                 RemoteQueryBase.AuthorizationLost -= onLost;
                 CrossSettings.Current.AddOrUpdateValue("ServerRoot", TestApp.Server.Root);
                 await otherServer.DisposeAsync();
-                await SignInAsync();
+                await TestApp.SignInAsync();
             }
         }
     }

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Device;
+using TELVERIX.DataAccess.Login;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -28,6 +30,15 @@ namespace TELVERIX.Tests
                 _ = DataDir;
                 return _Server;
             }
+        }
+
+        /// <summary>
+        /// Signs in as the startup screen does, with a code from the shared server.
+        /// </summary>
+        public static async Task SignInAsync()
+        {
+            var (code, redirectUri) = await Server.GetAuthorizationCodeAsync();
+            await new LoginQuery(code, redirectUri).ExecuteAsync();
         }
 
         static string Start()
