@@ -1,8 +1,12 @@
-// Stand-in for the Xamarin Firebase Realtime Database client used by TELVERIX, keeping its tree
-// in a local JSON file. Only the members the app calls are provided.
+// Stand-in for the Xamarin Firebase Realtime Database client (not served here): the database tree
+// is kept in firebase-database.json under LocalApplicationData (on the phone, its data folder) and
+// every change is saved at once. Only the members the app calls are provided.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 
 namespace Firebase.Database
 {
@@ -15,170 +19,207 @@ namespace Firebase.Database
 
     public class DatabaseError
     {
-        // Codes of the real client: OPERATION_FAILED and USER_CODE_EXCEPTION.
         internal const int OperationFailed = -2;
-        internal const int UserCodeException = -11;
 
-        internal DatabaseError(int code, string details)
+        internal DatabaseError(string details)
         {
-            Code = code;
             Details = details;
         }
 
-        public int Code { get; }
-
+        public int Code => OperationFailed;
         public string Details { get; }
-
-        public override string ToString()
-        {
-            return "DatabaseError: " + Code + " - " + Details;
-        }
     }
 
     public interface IValueEventListener
     {
         void OnCancelled(DatabaseError error);
-
         void OnDataChange(DataSnapshot snapshot);
     }
 
     public class FirebaseDatabase
     {
+        private readonly object _gate = new object();
+        private JObject _root;
+
         public static FirebaseDatabase Instance { get; } = new FirebaseDatabase();
 
-        internal readonly LocalTree Tree = new LocalTree();
+        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "firebase-database.json");
 
-        private FirebaseDatabase()
-        {
-        }
-
-        // The real client only allows this before any other use; the local file is always
-        // persistent, so the call is simply accepted.
         public void SetPersistenceEnabled(bool isEnabled)
         {
         }
 
-        public DatabaseReference GetReference(string path)
+        public DatabaseReference GetReference(string path) => new DatabaseReference(Keys(path));
+
+        internal static string[] Keys(string path)
         {
-            return new DatabaseReference(this, LocalTree.ParsePath(path));
+            if (path.IndexOfAny(new[] { '.', '#', '$', '[', ']' }) >= 0)
+                throw new DatabaseException("Invalid Firebase Database path: " + path + ". Firebase Database paths must not contain '.', '#', '$', '[', or ']'");
+            return path.Split('/', StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>
+        /// Runs on the tree under the lock, loading it first; a change is saved before it returns.
+        /// </summary>
+        internal T Use<T>(Func<JObject, T> action, bool save)
+        {
+            lock (_gate)
+            {
+                _root = _root ?? (File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject());
+                var result = action(_root);
+                if (save)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                    File.WriteAllText(FilePath, _root.ToString());
+                }
+                return result;
+            }
+        }
+
+        internal static JToken Get(JObject root, string[] path)
+        {
+            JToken node = root;
+            foreach (var key in path)
+                node = (node as JObject)?[key];
+            return node;
+        }
+
+        /// <summary>
+        /// A null value deletes the node, and the parents it leaves empty.
+        /// </summary>
+        internal static void Set(JObject root, string[] path, JToken value)
+        {
+            var parent = root;
+            foreach (var key in path.Take(path.Length - 1))
+            {
+                if (!(parent[key] is JObject child))
+                {
+                    if (value == null)
+                        return;
+                    parent[key] = child = new JObject();
+                }
+                parent = child;
+            }
+            if (value == null || (value is JObject node && !node.HasValues))
+            {
+                parent.Remove(path.Last());
+                for (var i = path.Length - 1; i > 0 && !((JObject)Get(root, path.Take(i).ToArray())).HasValues; i--)
+                    ((JObject)Get(root, path.Take(i - 1).ToArray())).Remove(path[i - 1]);
+            }
+            else
+            {
+                parent[path.Last()] = value;
+            }
         }
     }
 
     public class DatabaseReference
     {
-        private readonly FirebaseDatabase _database;
         private readonly string[] _path;
 
-        internal DatabaseReference(FirebaseDatabase database, string[] path)
+        internal DatabaseReference(string[] path)
         {
-            _database = database;
             _path = path;
         }
 
-        public DatabaseReference Child(string path)
-        {
-            return new DatabaseReference(_database, LocalTree.Combine(_path, LocalTree.ParsePath(path)));
-        }
+        public DatabaseReference Child(string path) => new DatabaseReference(_path.Concat(FirebaseDatabase.Keys(path)).ToArray());
 
         public Task SetValueAsync(object value)
         {
-            // An unsupported value throws at once, as in the real client.
-            var node = LocalTree.Normalize(value);
             try
             {
-                _database.Tree.Write(_path, node);
+                FirebaseDatabase.Instance.Use(root => { FirebaseDatabase.Set(root, _path, value == null ? null : JToken.FromObject(value)); return true; }, true);
                 return Task.CompletedTask;
             }
-            catch (Exception e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is Newtonsoft.Json.JsonException)
             {
                 return Task.FromException(e);
             }
         }
 
-        public Task RemoveValueAsync()
-        {
-            return SetValueAsync(null);
-        }
+        public Task RemoveValueAsync() => SetValueAsync(null);
 
         public void AddListenerForSingleValueEvent(IValueEventListener listener)
         {
-            object node;
+            DataSnapshot snapshot;
             try
             {
-                node = _database.Tree.Read(_path);
+                snapshot = FirebaseDatabase.Instance.Use(root => new DataSnapshot(FirebaseDatabase.Get(root, _path)?.DeepClone()), false);
             }
-            catch (Exception e)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is Newtonsoft.Json.JsonException)
             {
-                listener.OnCancelled(new DatabaseError(DatabaseError.OperationFailed, e.Message));
+                listener.OnCancelled(new DatabaseError(e.Message));
                 return;
             }
-            listener.OnDataChange(new DataSnapshot(node));
+            listener.OnDataChange(snapshot);
         }
 
+        /// <summary>
+        /// The handler changes a copy of the node, which then replaces it.
+        /// </summary>
         public void RunTransaction(Transaction.IHandler handler)
         {
-            DatabaseError error;
-            bool committed;
-            object node;
-            _database.Tree.RunTransaction(_path, handler, out error, out committed, out node);
-            handler.OnComplete(error, committed, new DataSnapshot(node));
+            DataSnapshot snapshot;
+            try
+            {
+                snapshot = FirebaseDatabase.Instance.Use(root =>
+                {
+                    var copy = new JObject();
+                    if (FirebaseDatabase.Get(root, _path) is JToken node)
+                        copy["value"] = node.DeepClone();
+                    handler.DoTransaction(new MutableData(copy, new[] { "value" }));
+                    FirebaseDatabase.Set(root, _path, copy["value"]);
+                    return new DataSnapshot(copy["value"]);
+                }, true);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is Newtonsoft.Json.JsonException)
+            {
+                handler.OnComplete(new DatabaseError(e.Message), false, new DataSnapshot(null));
+                return;
+            }
+            handler.OnComplete(null, true, snapshot);
         }
     }
 
     public class DataSnapshot
     {
-        // Tree nodes are never changed once stored, so the snapshot can keep the node itself.
-        private readonly object _node;
+        private readonly JToken _node;
 
-        internal DataSnapshot(object node)
+        internal DataSnapshot(JToken node)
         {
             _node = node;
         }
 
-        public long ChildrenCount
-        {
-            get { return _node is Dictionary<string, object> children ? children.Count : 0; }
-        }
+        public long ChildrenCount => (_node as JObject)?.Count ?? 0;
 
-        // Null when the node does not exist, a Dictionary<string, object> copy for a node with
-        // children, otherwise the leaf value (bool, long, double or string).
-        public object Value
-        {
-            get { return LocalTree.Copy(_node); }
-        }
+        /// <summary>
+        /// Null when the node does not exist, a dictionary of the children's values for a node
+        /// with children, else the value.
+        /// </summary>
+        public object Value => ToValue(_node);
+
+        private static object ToValue(JToken node) => node is JObject children
+            ? children.Properties().ToDictionary(p => p.Name, p => ToValue(p.Value))
+            : (node as JValue)?.Value;
     }
 
     public class MutableData
     {
-        private readonly Holder _holder;
+        private readonly JObject _root;
         private readonly string[] _path;
 
-        internal sealed class Holder
+        internal MutableData(JObject root, string[] path)
         {
-            public object Root;
-        }
-
-        internal MutableData(Holder holder, string[] path)
-        {
-            _holder = holder;
+            _root = root;
             _path = path;
         }
 
-        internal object Node
-        {
-            get { return LocalTree.GetAt(_holder.Root, _path); }
-        }
+        public MutableData Child(string path) => new MutableData(_root, _path.Concat(FirebaseDatabase.Keys(path)).ToArray());
 
-        public MutableData Child(string path)
-        {
-            return new MutableData(_holder, LocalTree.Combine(_path, LocalTree.ParsePath(path)));
-        }
-
-        // Setting null deletes this child, and parents left empty disappear.
         public object Value
         {
-            get { return LocalTree.Copy(Node); }
-            set { _holder.Root = LocalTree.SetAt(_holder.Root, _path, 0, LocalTree.Normalize(value)); }
+            get => (FirebaseDatabase.Get(_root, _path) as JValue)?.Value;
+            set => FirebaseDatabase.Set(_root, _path, value == null ? null : JToken.FromObject(value));
         }
     }
 
@@ -187,25 +228,13 @@ namespace Firebase.Database
         public interface IHandler
         {
             Result DoTransaction(MutableData currentData);
-
             void OnComplete(DatabaseError error, bool committed, DataSnapshot currentData);
         }
 
         public class Result
         {
-            internal Result(MutableData data)
-            {
-                Data = data;
-            }
-
-            internal MutableData Data { get; }
         }
 
-        public static Result Success(MutableData resultData)
-        {
-            if (resultData == null)
-                throw new ArgumentNullException(nameof(resultData));
-            return new Result(resultData);
-        }
+        public static Result Success(MutableData resultData) => new Result();
     }
 }
