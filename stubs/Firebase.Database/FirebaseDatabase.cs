@@ -67,10 +67,19 @@ namespace Firebase.Database
             {
                 _root = _root ?? (File.Exists(FilePath) ? JObject.Parse(File.ReadAllText(FilePath)) : new JObject());
                 var result = action(_root);
-                if (save)
+                try
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                    File.WriteAllText(FilePath, _root.ToString());
+                    if (save)
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+                        File.WriteAllText(FilePath, _root.ToString());
+                    }
+                }
+                catch
+                {
+                    // A change that could not be saved is dropped: the tree is read again.
+                    _root = null;
+                    throw;
                 }
                 return result;
             }

@@ -275,9 +275,12 @@ namespace TELVERIX.ViewModels
                 foreach (var v in targetsVideos)
                 {
                     // This is lowered before IsSeen changes, because the new seen state was
-                    // already sent in the single batch above.
+                    // already sent in the single batch above, and raised again after, because a
+                    // video already in that state leaves IsSeen unchanged and the flag lowered,
+                    // which would drop the next change the user makes.
                     v.UpdateSeenInfoOnNextChange = false;
                     v.IsSeen = seen;
+                    v.UpdateSeenInfoOnNextChange = true;
                     v.IsLoading = false;
                 }
                 ComputeEpisodeSeenPercentInfo();

@@ -177,9 +177,9 @@ namespace TELVERIX.ViewModels.Search
 
                     _nextTokenToUse = result.NextPageToken;
 
-                    // With no local results the local count is zero. If it were still null, the
-                    // sum would be null and the comparison false, which ends paging.
-                    HasMoreItems = result.TotalNumberOfItems > (this.Count + _addedFromLocalSource);
+                    // Only the YouTube results count against YouTube's total: headers and local
+                    // results are left out, so local matches do not end paging early.
+                    HasMoreItems = result.TotalNumberOfItems > this.Count(r => !r.IsHeader && !r.IsLocalResult);
                 }
                 catch (OperationCanceledException)
                 {
