@@ -10,7 +10,6 @@ using System.Threading;
 using Android;
 using Android.App;
 using Android.Content;
-using Android.Support.V7.App;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
@@ -138,12 +137,9 @@ namespace Device
             if (top.OptionsMenu is Menu options)
                 lines.AddRange(options.Items.Select(i => "menu \"" + i.Title + "\""));
             lines.AddRange(Host.PopupMenus.SelectMany(p => ((Menu)p.Menu).Items.Select(i => "popup menu \"" + i.Title + "\"")));
-            lines.AddRange(Host.Dialogs.Select(DescribeDialog));
+            lines.AddRange(Host.Dialogs.Select(d => d.Describe()));
             return string.Join(Environment.NewLine, lines);
         }
-
-        internal static string DescribeDialog(AlertDialog dialog) =>
-            "dialog: " + dialog.Title + " | " + dialog.Message?.Replace("\n", "\\n") + " | " + string.Join(" ", dialog.Buttons.Select(b => "[" + b.Text + "]"));
 
         /// <summary>
         /// The N-th (from 1) visible view with the id named in the command.

@@ -314,6 +314,8 @@ namespace Android.Support.V7.App
 
         public void Dismiss() => Android.Host.Dialogs.Remove(this);
 
+        internal string Describe() => "dialog: " + Title + " | " + Message?.Replace("\n", "\\n") + " | " + string.Join(" ", Buttons.Select(b => "[" + b.Text + "]"));
+
         internal void Click(string text)
         {
             var button = Buttons.First(b => b.Text == text);
@@ -357,7 +359,7 @@ namespace Android.Support.V7.App
             public AlertDialog Show()
             {
                 Android.Host.Dialogs.Add(_dialog);
-                Android.Host.Report("dialog: " + _dialog.Title + " | " + _dialog.Message + " | " + string.Join(" ", _dialog.Buttons.Select(b => "[" + b.Text + "]")));
+                Android.Host.Report(_dialog.Describe());
                 return _dialog;
             }
         }

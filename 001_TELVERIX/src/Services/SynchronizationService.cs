@@ -466,6 +466,7 @@ namespace TELVERIX.Services
                 if (success)
                 {
                     LastSuccessFullSyncDate = DateTime.UtcNow;
+                    LocalSettingsService.IsFirstSyncEverDone = true;
 
                     RaiseSynchronisationEnded(true);
                     CurrentSyncProgress = SyncProgress.None;
