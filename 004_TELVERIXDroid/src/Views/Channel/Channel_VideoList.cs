@@ -479,9 +479,9 @@ namespace TELVERIX.Droid.Views.Channel
 					{
 						(CrossCurrentActivity.Current.Activity as ChannelActivity)?.DisplayVideoGroupMenu(CurrentItem.Item1, _moreActionButton);
 					}
-					else if (IsWholeListHeader)
+					else if (IsWholeListHeader || IsAd)
 					{
-
+						// An ad row's AdControl takes the tap itself.
 					}
 					else
 					{
