@@ -34,7 +34,7 @@ namespace Device
             Host.Boot(typeof(TELVERIX.Droid.Setup).Assembly, dataDir);
         }
 
-        public static void Launch() => Post(() => Host.StartActivity(new Intent(Application.Context, Host.LauncherActivity)));
+        public static void Launch() => Host.StartActivity(new Intent(Application.Context, Host.LauncherActivity));
 
         public static void Run() => Host.Looper.Run();
 
