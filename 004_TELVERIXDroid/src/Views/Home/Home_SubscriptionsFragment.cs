@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using Android.OS;
-using Android.Support.V4.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
@@ -18,61 +15,22 @@ namespace TELVERIX.Droid.Views.Home
     /// <summary>
     /// The subscriptions in their groups; a row opens its channel page.
     /// </summary>
-    public class Home_SubscriptionsFragment : Fragment
+    public class Home_SubscriptionsFragment : Home_ListFragment
     {
-        private HomeViewModel _viewModel;
-        private RecyclerView _recyclerView;
-        private View _loader;
-        private TextView _emptyText;
+        protected override string DataPropertyName => nameof(HomeViewModel.Subscriptions);
+        protected override bool IsLoading => ViewModel.IsLoadingSubscriptions;
+        protected override bool IsEmpty => ViewModel.IsSubscriptionsEmpty;
 
-        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
-        {
-            View view = inflater.Inflate(Resource.Layout.Home_ListFragment, null);
-            _viewModel = ((HomeActivity)Activity).ViewModel;
-            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+        protected override RecyclerView.Adapter CreateAdapter() => new SubscriptionsRecyclerAdapter(Rows());
 
-            _loader = view.FindViewById(Resource.Id.home_loader);
-            _emptyText = view.FindViewById<TextView>(Resource.Id.home_emptyText);
-            _emptyText.Text = Strings.Global_NothingToDisplay;
-            _recyclerView = view.FindViewById<RecyclerView>(Resource.Id.home_recycler);
-            _recyclerView.SetLayoutManager(new LinearLayoutManager(Activity));
-            _recyclerView.SetAdapter(new SubscriptionsRecyclerAdapter(Rows()));
-            ComputeVisibility();
-            return view;
-        }
-
-        public override void OnDestroy()
-        {
-            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
-            base.OnDestroy();
-        }
+        protected override void UpdateData(RecyclerView.Adapter adapter) => ((SubscriptionsRecyclerAdapter)adapter).UpdateData(Rows());
 
         /// <summary>
         /// A header row (its title) before the rows of each group.
         /// </summary>
         private List<object> Rows()
         {
-            return _viewModel.Subscriptions?.SelectMany(g => new object[] { g.Key }.Concat(g)).ToList() ?? new List<object>();
-        }
-
-        private void ComputeVisibility()
-        {
-            _loader.Visibility = _viewModel.IsLoadingSubscriptions ? ViewStates.Visible : ViewStates.Gone;
-            _emptyText.Visibility = _viewModel.IsSubscriptionsEmpty ? ViewStates.Visible : ViewStates.Gone;
-        }
-
-        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            switch (e.PropertyName)
-            {
-                case nameof(HomeViewModel.Subscriptions):
-                    ((SubscriptionsRecyclerAdapter)_recyclerView.GetAdapter()).UpdateData(Rows());
-                    break;
-                case nameof(HomeViewModel.IsLoadingSubscriptions):
-                case nameof(HomeViewModel.IsSubscriptionsEmpty):
-                    ComputeVisibility();
-                    break;
-            }
+            return ViewModel.Subscriptions?.SelectMany(g => new object[] { g.Key }.Concat(g)).ToList() ?? new List<object>();
         }
 
         private class SubscriptionsRecyclerAdapter : RecyclerView.Adapter
