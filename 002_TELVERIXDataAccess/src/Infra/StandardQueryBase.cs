@@ -55,6 +55,7 @@ namespace TELVERIX.DataAccess.Infra
         {
             VideoWatchedStorageService = videoWatchedStorageService;
             DbPath = path;
+            _ = _InitTask.Value;
             if (!string.IsNullOrEmpty(clientId))
                 RemoteQueryBase.ClientId = clientId;
             if (!string.IsNullOrEmpty(clientSecret))
@@ -121,7 +122,10 @@ namespace TELVERIX.DataAccess.Infra
     {
         public static LanguageHelper LanguageHelper { get; set; }
 
-        static readonly Task _InitTask;
+        // Started once DbPath is known (SetAppValues, else the first EnsureInitAsync). A static
+        // constructor, which runs first thing in SetAppValues, could read DbPath before it was set
+        // and, on a fresh install, fail every query.
+        static readonly Lazy<Task> _InitTask = new Lazy<Task>(InitAsync);
 
         public static void ClearMemoryCache()
         {
@@ -129,12 +133,6 @@ namespace TELVERIX.DataAccess.Infra
             {
                 InMemoryCaches = new Dictionary<string, Dictionary<string, Object>>();
             }
-        }
-
-        static StandardQueryBase()
-        {
-            // Set up once when the type is first used; callers wait on it through EnsureInitAsync.
-            _InitTask = InitAsync();
         }
 
         static Task InitAsync()
@@ -172,7 +170,7 @@ namespace TELVERIX.DataAccess.Infra
 
         public static Task EnsureInitAsync()
         {
-            return Task.WhenAll(_InitTask, HttpQueryBase.EnsureEtagDbInitAsync());
+            return Task.WhenAll(_InitTask.Value, HttpQueryBase.EnsureEtagDbInitAsync());
         }
 
         public static async Task ClearAllLocalCacheAsync()
