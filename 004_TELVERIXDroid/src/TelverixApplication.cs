@@ -26,6 +26,8 @@ namespace TELVERIX.Droid
             base.OnCreate();
             CrossCurrentActivity.Current.Init(this);
             Setup.Initialize();
+            // Restores the purchases, so that ads stay hidden for a user who removed them.
+            ServiceLocator.Resolve<IInAppPurchaseManager>().EnsureInitAsync();
             RemoteQueryBase.AuthorizationLost += RemoteQueryBase_AuthorizationLost;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -34,20 +33,9 @@ namespace TELVERIX.Tests
             return rows;
         }
 
-        static string ScreenWhen(DeviceProcess phone, Func<string, bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (true)
-            {
-                var screen = phone.Run("screen");
-                if (done(screen) || watch.ElapsedMilliseconds > 20000)
-                    return screen;
-                phone.Run("wait 200");
-            }
-        }
 
         static void WaitForRows(DeviceProcess phone, params string[] rows) =>
-            Assert.Equal(rows, Rows(ScreenWhen(phone, s => Rows(s).SequenceEqual(rows))));
+            Assert.Equal(rows, Rows(phone.ScreenWhen(s => Rows(s).SequenceEqual(rows))));
 
         static string OpenCatCorner(DeviceProcess phone)
         {
@@ -55,14 +43,12 @@ namespace TELVERIX.Tests
             phone.Run("tap text1 2");
             var titles = phone.WaitForScreen("\"Cat Corner\"").Split('\n').Where(l => l.Contains("#subscription_row_title ")).ToList();
             phone.Run("tap subscription_row_title " + (titles.FindIndex(l => l.EndsWith("\"Cat Corner\"")) + 1));
-            return ScreenWhen(phone, s => s.Contains("#season_row_textViewTitle") && s.Contains("#ShowDetails_header_total_season_number \""));
+            return phone.ScreenWhen(s => s.Contains("#season_row_textViewTitle") && s.Contains("#ShowDetails_header_total_season_number \""));
         }
-
-        static string StorePath(DeviceProcess phone) => Path.Combine(phone.DataDir, ".local", "share", "firebase-database.json");
 
         static string[] Seen(DeviceProcess phone)
         {
-            var store = File.Exists(StorePath(phone)) ? JObject.Parse(File.ReadAllText(StorePath(phone))) : new JObject();
+            var store = File.Exists(phone.SeenStorePath) ? JObject.Parse(File.ReadAllText(phone.SeenStorePath)) : new JObject();
             return (store["u1_" + TestServer.CatsId] as JObject)?.Properties().Select(p => p.Name).OrderBy(id => id).ToArray() ?? new string[0];
         }
 
@@ -158,8 +144,8 @@ namespace TELVERIX.Tests
             await using var server = await TestServer.StartAsync();
             using var phone = new DeviceProcess(server);
             OpenCatCorner(phone);
-            File.Delete(StorePath(phone));
-            Directory.CreateDirectory(StorePath(phone));
+            File.Delete(phone.SeenStorePath);
+            Directory.CreateDirectory(phone.SeenStorePath);
 
             phone.Run("check episode_row_seenCheckbox 3");
 
@@ -176,7 +162,7 @@ namespace TELVERIX.Tests
 
             phone.Run("tap episode_row_episodeTitle 1");
 
-            var screen = ScreenWhen(phone, s => s.Contains("#title \"Sleepy cat\"") && s.Contains("#webview url="));
+            var screen = phone.ScreenWhen(s => s.Contains("#title \"Sleepy cat\"") && s.Contains("#webview url="));
             Assert.Contains("#webview url=http://www.youtube.com/embed/cat3", screen);
             Assert.Contains("#overview \"About Sleepy cat\"", screen);
             Assert.Contains("#url \"https://www.youtube.com/watch?v=cat3\"", screen);

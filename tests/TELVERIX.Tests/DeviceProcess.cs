@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -64,21 +65,35 @@ namespace TELVERIX.Tests
         }
 
         /// <summary>
-        /// The screen, once it shows the text (the app works in the background meanwhile).
+        /// The screen once it meets the condition (the app works in the background meanwhile), or
+        /// the last one after the timeout.
         /// </summary>
-        public string WaitForScreen(string text, int timeoutMs = 20000)
+        public string ScreenWhen(Func<string, bool> done, int timeoutMs = 30000)
         {
             var watch = Stopwatch.StartNew();
             while (true)
             {
                 var screen = Run("screen");
-                if (screen.Contains(text))
+                if (done(screen) || watch.ElapsedMilliseconds > timeoutMs)
                     return screen;
-                if (watch.ElapsedMilliseconds > timeoutMs)
-                    Assert.Fail("The screen never showed \"" + text + "\":\n" + screen);
                 Run("wait 200");
             }
         }
+
+        public string WaitForScreen(string text, int timeoutMs = 30000)
+        {
+            var screen = ScreenWhen(s => s.Contains(text), timeoutMs);
+            Assert.True(screen.Contains(text), "The screen never showed \"" + text + "\":\n" + screen);
+            return screen;
+        }
+
+        /// <summary>
+        /// The N (from 1) to tap the visible view with that id whose line shows the text.
+        /// </summary>
+        public static int Nth(string screen, string id, string text) =>
+            screen.Split('\n').Where(l => l.Contains("#" + id + " ")).ToList().FindIndex(l => l.Contains(text)) + 1;
+
+        public string SeenStorePath => Path.Combine(DataDir, ".local", "share", "firebase-database.json");
 
         public void Dispose()
         {

@@ -12,14 +12,6 @@ namespace TELVERIX.Tests
 
         static int AdSlots(string screen) => screen.Split('\n').Count(l => l.Contains(AdSlot));
 
-        /// <summary>
-        /// The N (from 1) to tap the visible view with that id whose line shows the text.
-        /// </summary>
-        static int Nth(string screen, string id, string text)
-        {
-            var lines = screen.Split('\n').Where(l => l.Contains("#" + id + " ")).ToList();
-            return lines.FindIndex(l => l.Contains(text)) + 1;
-        }
 
         static void Do(DeviceProcess phone, string command) => Assert.Equal("", phone.Run(command));
 
@@ -41,7 +33,7 @@ namespace TELVERIX.Tests
             phone.WaitForScreen("[HomeActivity]", SyncMs);
             Do(phone, "tap text1 2");
             var home = phone.WaitForScreen("\"Cat Corner\"", SyncMs);
-            Do(phone, "tap subscription_row_title " + Nth(home, "subscription_row_title", "\"Cat Corner\""));
+            Do(phone, "tap subscription_row_title " + DeviceProcess.Nth(home, "subscription_row_title", "\"Cat Corner\""));
             phone.WaitForScreen(AdSlot);
 
             Do(phone, "tap adControlTextView 1");
@@ -82,7 +74,7 @@ namespace TELVERIX.Tests
             {
                 Do(phone, "tap home");
                 var menu = phone.WaitForScreen("#home_userMenuListView");
-                Do(phone, "tap menuItemDisplayNameTextView " + Nth(menu, "menuItemDisplayNameTextView", "\"" + entry + "\""));
+                Do(phone, "tap menuItemDisplayNameTextView " + DeviceProcess.Nth(menu, "menuItemDisplayNameTextView", "\"" + entry + "\""));
                 AssertDonationPage(phone);
 
                 Do(phone, "tap home");

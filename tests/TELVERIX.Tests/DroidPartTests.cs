@@ -149,11 +149,11 @@ namespace TELVERIX.Tests
                 var channel = OpenCatCorner(phone);
                 Assert.Empty(Ticked(channel));
 
-                phone.Run("tap season_row_textViewTitle " + Nth(channel, "season_row_textViewTitle", february));
+                phone.Run("tap season_row_textViewTitle " + DeviceProcess.Nth(channel, "season_row_textViewTitle", february));
                 Assert.Equal("", phone.Run("menu " + Strings.VideoGroup_Menu_MarkGroupAsSeen_Content));
-                Assert.Equal(new[] { "Cat vs cucumber", "Sleepy cat" }, Ticked(ScreenWhen(phone, s => Ticked(s).Length == 2)));
-                phone.Run("check episode_row_seenCheckbox " + Nth(channel, "episode_row_episodeTitle", "\"Cat meets box\""));
-                Assert.Equal(3, Ticked(ScreenWhen(phone, s => Ticked(s).Length == 3)).Length);
+                Assert.Equal(new[] { "Cat vs cucumber", "Sleepy cat" }, Ticked(phone.ScreenWhen(s => Ticked(s).Length == 2)));
+                phone.Run("check episode_row_seenCheckbox " + DeviceProcess.Nth(channel, "episode_row_episodeTitle", "\"Cat meets box\""));
+                Assert.Equal(3, Ticked(phone.ScreenWhen(s => Ticked(s).Length == 3)).Length);
 
                 Assert.True(JToken.DeepEquals(JObject.Parse("{ 'u1_UCcats': { 'cat1': true, 'cat2': true, 'cat3': true } }"), Store(dataDir)), Store(dataDir).ToString());
             }
@@ -170,14 +170,12 @@ namespace TELVERIX.Tests
             phone.WaitForScreen("\"Welcome Ada Lovelace\"");
             phone.Run("tap text1 2");
             phone.WaitForScreen("\"Cat Corner\"");
-            var home = ScreenWhen(phone, s => !s.Contains("#synchronizationStatusViewLayoutTextView"));
+            var home = phone.ScreenWhen(s => !s.Contains("#synchronizationStatusViewLayoutTextView"));
             Assert.DoesNotContain("#synchronizationStatusViewLayoutTextView", home);
-            phone.Run("tap subscription_row_title " + Nth(home, "subscription_row_title", "\"Cat Corner\""));
+            phone.Run("tap subscription_row_title " + DeviceProcess.Nth(home, "subscription_row_title", "\"Cat Corner\""));
             return phone.WaitForScreen("\"Sleepy cat\"");
         }
 
-        static int Nth(string screen, string id, string text) =>
-            screen.Split('\n').Where(l => l.Contains("#" + id + " ")).ToList().FindIndex(l => l.Contains(text)) + 1;
 
         static string[] Ticked(string screen)
         {
@@ -187,13 +185,5 @@ namespace TELVERIX.Tests
                 .OrderBy(title => title, StringComparer.Ordinal).ToArray();
         }
 
-        static string ScreenWhen(DeviceProcess phone, Func<string, bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            string screen;
-            while (!done(screen = phone.Run("screen")) && watch.ElapsedMilliseconds < 20000)
-                phone.Run("wait 200");
-            return screen;
-        }
     }
 }

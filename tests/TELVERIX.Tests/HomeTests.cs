@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -20,17 +19,6 @@ namespace TELVERIX.Tests
             .Select(line => line.Trim() == "AdControl" ? "ad" : RowText.Match(line) is { Success: true } m ? m.Groups[2].Value : null)
             .Where(row => row != null).ToList();
 
-        static string ScreenWhen(DeviceProcess phone, Func<string, bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (true)
-            {
-                var screen = phone.Run("screen");
-                if (done(screen) || watch.ElapsedMilliseconds > 20000)
-                    return screen;
-                phone.Run("wait 200");
-            }
-        }
 
         static void AfterFirstSync(DeviceProcess phone)
         {
@@ -49,7 +37,7 @@ namespace TELVERIX.Tests
         static void TickFirstNextVideo(DeviceProcess phone, string title)
         {
             phone.Run("check episode_row_seenCheckbox 1");
-            Assert.DoesNotContain(title, ScreenWhen(phone, s => !s.Contains(title)));
+            Assert.DoesNotContain(title, phone.ScreenWhen(s => !s.Contains(title)));
         }
 
         [Fact]
@@ -149,7 +137,7 @@ namespace TELVERIX.Tests
             phone.Run("tap menuItemDisplayNameTextView 4");
             phone.Run("tap home");
             phone.Run("tap menuItemDisplayNameTextView 5");
-            ScreenWhen(phone, s => phone.Printed.Count(l => l.StartsWith("intent: ")) == 2);
+            phone.ScreenWhen(s => phone.Printed.Count(l => l.StartsWith("intent: ")) == 2);
             Assert.Equal(new[] { "intent: android.intent.action.VIEW https://www.facebook.com/ChannelTrackerYouTube",
                 "intent: android.intent.action.VIEW mailto:?to=telverix@contact.example&subject=On%20Your%20Channel%20Tracker%20-%20120%20ANDROID%20-%20Ada%20Lovelace" },
                 phone.Printed.Where(l => l.StartsWith("intent: ")).OrderBy(l => l, StringComparer.Ordinal));
