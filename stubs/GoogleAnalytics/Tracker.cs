@@ -29,16 +29,13 @@ namespace GoogleAnalytics.Core
 
     public class TrackerManager
     {
-        readonly PlatformInfoProvider _platformInfoProvider;
-
         public TrackerManager(PlatformInfoProvider platformInfoProvider)
         {
-            _platformInfoProvider = platformInfoProvider;
         }
 
         public Tracker GetTracker(string propertyId)
         {
-            return new Tracker(propertyId, _platformInfoProvider);
+            return new Tracker();
         }
     }
 
@@ -46,14 +43,6 @@ namespace GoogleAnalytics.Core
     {
         readonly List<string> _hits = new List<string>();
 
-        public Tracker(string propertyId, PlatformInfoProvider platformInfoProvider)
-        {
-            PropertyId = propertyId;
-            PlatformInfoProvider = platformInfoProvider;
-        }
-
-        public string PropertyId { get; }
-        public PlatformInfoProvider PlatformInfoProvider { get; }
         public string AppName { get; set; }
         public string AppVersion { get; set; }
 

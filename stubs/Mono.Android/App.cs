@@ -56,7 +56,6 @@ namespace Android.Content.PM
     public class PackageInfo : Java.Lang.Object
     {
         public int VersionCode { get; internal set; }
-        public string VersionName { get; internal set; }
     }
 
     /// <summary>
@@ -69,11 +68,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, int flags)
         {
             XNamespace android = Android.Host.AndroidNamespace;
-            return new PackageInfo
-            {
-                VersionCode = int.Parse(Manifest.Attribute(android + "versionCode").Value),
-                VersionName = Manifest.Attribute(android + "versionName").Value
-            };
+            return new PackageInfo { VersionCode = int.Parse(Manifest.Attribute(android + "versionCode").Value) };
         }
     }
 }
@@ -328,8 +323,6 @@ namespace Android.App
 
         public View FindViewById(int id) => Window.FindViewById(id);
 
-        public void RunOnUiThread(Action action) => Application.SynchronizationContext.Post(_ => action(), null);
-
         public void Finish() => Android.Host.Finish(this);
 
         internal void PerformCreate() => OnCreate(null);
@@ -340,7 +333,7 @@ namespace Android.App
             OnResume();
             if (OptionsMenu == null)
             {
-                OptionsMenu = new Menu(this);
+                OptionsMenu = new Menu();
                 OnCreateOptionsMenu(OptionsMenu);
             }
         }

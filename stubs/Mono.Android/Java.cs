@@ -6,9 +6,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer,
-        TransferLocalRef,
-        TransferGlobalRef
+        DoNotTransfer
     }
 
     /// <summary>

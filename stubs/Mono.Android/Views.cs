@@ -21,9 +21,7 @@ namespace Android.Util
 
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
-        Sp = 2
+        Px = 0
     }
 }
 
@@ -63,18 +61,11 @@ namespace Android.Graphics
 
     public sealed class Typeface : Java.Lang.Object
     {
-        private Typeface(string asset)
-        {
-            Asset = asset;
-        }
-
-        internal string Asset { get; }
-
         public static Typeface CreateFromAsset(AssetManager mgr, string path)
         {
             if (!File.Exists(AssetManager.PathOf(path)))
                 throw new FileNotFoundException("Font asset not found " + path);
-            return new Typeface(path);
+            return new Typeface();
         }
     }
 }
@@ -83,9 +74,9 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
-        internal Color? ColorFilter { get; private set; }
-
-        public void SetColorFilter(Color color, PorterDuff.Mode mode) => ColorFilter = color;
+        public void SetColorFilter(Color color, PorterDuff.Mode mode)
+        {
+        }
     }
 }
 
@@ -183,12 +174,6 @@ namespace Android.Views
 
     internal class Menu : Java.Lang.Object, IMenu
     {
-        public Menu(Context context)
-        {
-            Context = context;
-        }
-
-        public Context Context { get; }
         public List<MenuItem> Items { get; } = new List<MenuItem>();
 
         public IMenuItem Add(string title) => Add(0, 0, 0, title);

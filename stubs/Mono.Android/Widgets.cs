@@ -62,13 +62,13 @@ namespace Android.Widget
         public float TextSize { get; set; } = 14;
         public Typeface Typeface { get; set; }
         public float TextScaleX { get; set; } = 1;
-        internal Color? TextColor { get; private set; }
-
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
         public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
 
-        public void SetTextColor(Color color) => TextColor = color;
+        public void SetTextColor(Color color)
+        {
+        }
 
         public void SetMaxLines(int maxLines)
         {
@@ -315,23 +315,17 @@ namespace Android.Widget
         {
             for (var position = 0; position < ChildCount; position++)
                 if (GetChildAt(position) == row)
-                    ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, position));
+                    ItemClick?.Invoke(this, new ItemClickEventArgs(position));
         }
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
+            public ItemClickEventArgs(int position)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
     }
 
@@ -415,7 +409,7 @@ namespace Android.Widget
     {
         public PopupMenu(Context context, View anchor)
         {
-            Menu = new Menu(context);
+            Menu = new Menu();
         }
 
         public IMenu Menu { get; }
