@@ -10,6 +10,7 @@ using System.Threading;
 using Android;
 using Android.App;
 using Android.Content;
+using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
@@ -124,6 +125,8 @@ namespace Device
                 line += " image=" + image.Source;
             if (view is WebView web && web.Url != null)
                 line += " url=" + web.Url;
+            if (view is RecyclerView list && list.ScrollPosition > 0)
+                line += " scrolled to " + list.ScrollPosition;
             return view.Selected ? line + " (selected)" : line;
         }
 

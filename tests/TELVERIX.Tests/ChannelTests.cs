@@ -103,6 +103,24 @@ namespace TELVERIX.Tests
         }
 
         [Fact]
+        public async Task JumpToNextUnseen_ScrollsToTheOldestVideoNotSeen()
+        {
+            await using var server = await TestServer.StartAsync();
+            using var phone = new DeviceProcess(server);
+            OpenCatCorner(phone);
+            phone.Run("check episode_row_seenCheckbox 3");
+            WaitForRows(phone, "ad", February, "Sleepy cat [ ]", "Cat vs cucumber [ ]", January, "Cat meets box [x]");
+            phone.Run("check episode_row_seenCheckbox 2");
+            WaitForRows(phone, "ad", February, "Sleepy cat [ ]", "Cat vs cucumber [x]", January, "Cat meets box [x]");
+            phone.Run("back");
+            OpenCatCorner(phone);
+
+            phone.Run("tap recycler_scrollToLastSeenEpisode_button");
+
+            Assert.Contains("RecyclerView #episodes_recycler scrolled to 3\n", phone.Run("screen"));
+        }
+
+        [Fact]
         public async Task GroupMenu_MarksTheGroupAndAllOlderOnes_SeenThenNotSeen()
         {
             await using var server = await TestServer.StartAsync();

@@ -159,9 +159,9 @@ namespace TELVERIX.Droid.Views.Channel
         }
 
         /// <summary>
-        /// Counts rows from the end of the list: groups are walked last to first, each seen video
-        /// and each finished group adds one, and the count stops at the first unseen video. The
-        /// position is the adapter count minus that count. For example, with 10 rows where the last
+        /// Counts rows from the end of the list: groups, and the videos in each, are walked last to
+        /// first, each seen video and each finished group adds one, and the count stops at the
+        /// first unseen video. The position is the adapter count minus that count. For example, with 10 rows where the last
         /// group has 3 seen videos and the unseen one sits in the group before, counter reaches 5
         /// and the position is 5.
         /// </summary>
@@ -190,7 +190,7 @@ namespace TELVERIX.Droid.Views.Channel
 
                     for (int j = 0; j < season.Count; j++)
                     {
-                        var epi = season[j];
+                        var epi = season[season.Count - 1 - j];
 
                         if (!epi.IsSeen)
                         {
