@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
-using TELVERIX.DataAccess.Infra;
+using TELVERIX.Services;
 using TELVERIX.Domain;
 using TELVERIX.ViewModels;
 using Xunit;
@@ -15,7 +15,9 @@ namespace TELVERIX.Tests
         public async Task LoadSubscriptions_GroupsChannelsWithTitlesAndSubtitles()
         {
             var dbPath = Path.Combine(TestApp.DataDir, "LocalCache.db");
-            await StandardQueryBase.EnsureInitAsync();
+            // A sync just done keeps the view model's own from rewriting the rows below.
+            await TestApp.SignInAsync();
+            await SynchronizationService.Instance.StartAsync(true);
             using (var db = new SQLiteConnection(dbPath, true))
             {
                 db.DeleteAll<InfoOnHome>();
