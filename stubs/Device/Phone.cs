@@ -39,8 +39,6 @@ namespace Device
 
         public static void Run() => Host.Looper.Run();
 
-        public static void Post(Action action) => Host.Looper.Post(_ => action(), null);
-
         public static void OnMainThread(Action action) => Host.Looper.Send(_ => action(), null);
 
         /// <summary>
