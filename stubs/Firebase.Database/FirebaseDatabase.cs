@@ -72,7 +72,9 @@ namespace Firebase.Database
                     if (save)
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                        File.WriteAllText(FilePath, _root.ToString());
+                        // Written aside then moved in place, so a program stopped mid-write keeps the old file.
+                        File.WriteAllText(FilePath + ".tmp", _root.ToString());
+                        File.Move(FilePath + ".tmp", FilePath, true);
                     }
                 }
                 catch

@@ -82,7 +82,9 @@ namespace Plugin.Settings
                     values.Remove(key);
                 else
                     values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(values));
+                // Written aside then moved in place, so a program stopped mid-write keeps the old file.
+                File.WriteAllText(FilePath + ".tmp", JsonConvert.SerializeObject(values));
+                File.Move(FilePath + ".tmp", FilePath, true);
                 return true;
             }
         }
