@@ -17,8 +17,9 @@ namespace TELVERIX.DataAccess
 
         public async Task<ChannelInfo> ExecuteAsync(){
             Video video = await DbConnectionAsync.Table<Video>().Where(vid=>vid.Id == _videoId).FirstOrDefaultAsync().ConfigureAwait(false);
-            // If the video is not in the local database, video is null and this line throws a
-            // NullReferenceException.
+            // A video not yet in the local database has no known channel.
+            if (video == null)
+                return null;
             return await DbConnectionAsync.Table<ChannelInfo>().Where(ci => ci.UploadedVideoPlaylistId == video.PlaylistId).FirstOrDefaultAsync().ConfigureAwait(false); ;
         }
     }

@@ -29,7 +29,7 @@ namespace TELVERIX.DataAccess
 
         protected override async Task<UserInfo> ExecuteRemoteAsync(CancellationToken cancellationToken)
         {
-            var remote = await ExecuteGetAsync<UserInfoDTO>().ConfigureAwait(false);
+            var remote = await ExecuteGetAsync<UserInfoDTO>(cancellationToken).ConfigureAwait(false);
 
             // Null signals nothing new, so the cached profile is kept.
             if (IsNotModified)

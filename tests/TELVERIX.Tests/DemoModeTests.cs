@@ -9,6 +9,9 @@ namespace TELVERIX.Tests
 {
     public class DemoModeTests
     {
+        static bool DemoFileOpen() =>
+            new DirectoryInfo("/proc/self/fd").GetFiles().Any(fd => fd.LinkTarget?.EndsWith("LocalCache.Demo.db") == true);
+
         [Fact]
         public async Task EnterDemoMode_ReadsTheEmbeddedDemoDatabaseUntilExit()
         {
@@ -42,6 +45,10 @@ namespace TELVERIX.Tests
             }
 
             Assert.False(StandardQueryBase.IsDemoMode);
+            // The demo database is closed, so a later entry does not replace the file beneath it.
+            for (var i = 0; i < 50 && DemoFileOpen(); i++)
+                await Task.Delay(100);
+            Assert.False(DemoFileOpen());
             var homeAfterExit = await new GetInfoOnHomeQuery().ExecuteAsync();
             Assert.Equal(homeBefore.Select(h => h.Id), homeAfterExit.Select(h => h.Id));
             Assert.DoesNotContain(homeAfterExit, h => h.Title == "Kitchen Basics");

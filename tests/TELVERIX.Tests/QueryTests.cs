@@ -38,7 +38,13 @@ namespace TELVERIX.Tests
             Assert.True(LoginQuery.TryConnectOffline(false));
             var before = SavedToken();
 
+            var refresh = new RefreshTokenQuery().ExecuteAsync();
+            // A second refresh while one runs adds nothing, and requests still wait for the first.
             await new RefreshTokenQuery().ExecuteAsync();
+            var pending = RefreshTokenQuery.GetRefreshTokenPendingTaskAsync(true);
+            Assert.False(pending.IsCompleted);
+            await refresh;
+            Assert.True(pending.IsCompleted);
 
             var after = SavedToken();
             Assert.NotEqual(before.access_token, after.access_token);
@@ -60,6 +66,7 @@ namespace TELVERIX.Tests
             Assert.Equal((1234L, 56L, 3L), (cats.ViewCount, cats.SubscriberCount, cats.VideoCount));
             Assert.Equal("cats \"FUNNY PETS\" kittens", cats.Keywords);
             Assert.Equal("UUcats", cats.UploadedVideoPlaylistId);
+            Assert.Null(await new GetChannelInfoForVideoIdQuery("not-stored").ExecuteAsync());
 
             var uploads = (await new GetChannelInfoQuery(TestServer.LongId).ExecuteAsync()).UploadedVideoPlaylistId;
             using (var db = LocalDb())

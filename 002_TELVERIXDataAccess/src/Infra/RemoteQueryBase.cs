@@ -160,8 +160,8 @@ namespace TELVERIX.DataAccess.Infra
             }
             if (needRefreshWithToken)
                 await RefreshTokenQuery.GetRefreshTokenPendingTaskAsync(NeedAConnectedUser).ConfigureAwait(false);
-            var httpClient = await GetHttpClientAsync().ConfigureAwait(false);
-            var response = await httpClient.PostAsync(new Uri(targetUri), content);
+            using var httpClient = await GetHttpClientAsync().ConfigureAwait(false);
+            using var response = await httpClient.PostAsync(new Uri(targetUri), content);
             var stringResponse = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
             if (!response.IsSuccessStatusCode)
@@ -260,8 +260,8 @@ namespace TELVERIX.DataAccess.Infra
             var targetUri = GetFormattedUrl();
             await RefreshTokenQuery.GetRefreshTokenPendingTaskAsync(NeedAConnectedUser).ConfigureAwait(false);
 
-            var httpClient = await GetHttpClientAsync().ConfigureAwait(false);
-            var response = await httpClient.DeleteAsync(new Uri(targetUri), cancelToken).ConfigureAwait(false);
+            using var httpClient = await GetHttpClientAsync().ConfigureAwait(false);
+            using var response = await httpClient.DeleteAsync(new Uri(targetUri), cancelToken).ConfigureAwait(false);
             cancelToken.ThrowIfCancellationRequested();
             if (!response.IsSuccessStatusCode)
             {

@@ -191,8 +191,9 @@ namespace TELVERIX.DataAccess.Infra
 
     public static Task ClearAllCacheAsync()
     {
+      // Cleared in place: the map is the object every query locks.
       lock (StandardQueryBase.InMemoryCaches)
-        StandardQueryBase.InMemoryCaches = new Dictionary<string, Dictionary<string, object>>();
+        StandardQueryBase.InMemoryCaches.Clear();
 
       return HttpQueryBase.ClearAsync();
     }

@@ -31,11 +31,12 @@ namespace TELVERIX.DataAccess.Infra
         {
             Dictionary<string, object> result;
             var typeName = tye.Name;
-            //It is supposed once set only, so no need for the second lock level
-            if (InMemoryCaches.TryGetValue(typeName, out result))
-            {
-                return result;
-            }
+            // Read under the lock too: a Dictionary read is not safe while another thread inserts.
+            lock (InMemoryCaches)
+                if (InMemoryCaches.TryGetValue(typeName, out result))
+                {
+                    return result;
+                }
             lock (InMemoryCaches)
             {
                 if (InMemoryCaches.TryGetValue(typeName, out result))
@@ -131,7 +132,8 @@ namespace TELVERIX.DataAccess.Infra
         {
             lock (InMemoryCaches)
             {
-                InMemoryCaches = new Dictionary<string, Dictionary<string, Object>>();
+                // Cleared in place: the map is the object every query locks.
+                InMemoryCaches.Clear();
             }
         }
 
@@ -196,6 +198,9 @@ namespace TELVERIX.DataAccess.Infra
 
         public static async Task EnterDemoModeAsync()
         {
+            // The open database is closed first, so the demo file is not replaced beneath it.
+            if (_SqLiteAsyncConnection != null)
+                await _SqLiteAsyncConnection.CloseAsync();
             // Set before the copy, so the connection re-created afterwards opens the demo file.
             IsDemoMode = true;
             var destFileName = System.IO.Path.Combine(DbPath, "LocalCache.Demo.db");
@@ -234,7 +239,8 @@ namespace TELVERIX.DataAccess.Infra
         {
             IsDemoMode = false;
             var path = DbPath;
-            // The next access reopens the normal database file.
+            // The demo database is closed, and the next access reopens the normal database file.
+            _SqLiteAsyncConnection?.CloseAsync();
             _SqLiteAsyncConnection = null;
         }
     }

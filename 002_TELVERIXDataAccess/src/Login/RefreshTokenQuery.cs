@@ -50,16 +50,16 @@ namespace TELVERIX.DataAccess.Login
 
         public async Task ExecuteAsync()
         {
+            lock (_Locker)
+            {
+                // A refresh is already running, so this call adds nothing and returns at once,
+                // leaving the running refresh's source to that refresh.
+                if (_refreshTokenQueryTcs != null)
+                    return;
+                _refreshTokenQueryTcs = new TaskCompletionSource<bool>();
+            }
             try
             {
-                lock (_Locker)
-                {
-                    // A refresh is already running, so this call adds nothing and returns at once.
-                    if (_refreshTokenQueryTcs != null)
-                        return;
-                    _refreshTokenQueryTcs = new TaskCompletionSource<bool>();
-                }
-
                 GetParameters.Add("client_id", ClientId);
                 GetParameters.Add("client_secret", ClientSecret);
                 GetParameters.Add("grant_type", "refresh_token");
