@@ -79,8 +79,6 @@ namespace TELVERIX.Domain
                     if (isATag)
                     {
                         quotedWord += " " + word;
-                        // A one-word quoted tag like "FOO" opens and closes on one word, but only
-                        // the closing check here ends it, so it swallows following words.
                         if (word.EndsWith("\""))
                         {
                             // Strips the leading and trailing quote, for example "A B" becomes A
@@ -93,7 +91,12 @@ namespace TELVERIX.Domain
                     }
                     else
                     {
-                        if (word.StartsWith("\""))
+                        // A one-word quoted tag like "FOO" opens and closes on the same word.
+                        if (word.Length > 1 && word.StartsWith("\"") && word.EndsWith("\""))
+                        {
+                            result.Add(word.Substring(1, word.Length - 2));
+                        }
+                        else if (word.StartsWith("\""))
                         {
                             isATag = true;
                             quotedWord = word;
