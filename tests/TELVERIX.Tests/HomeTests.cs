@@ -46,6 +46,8 @@ namespace TELVERIX.Tests
             await using var server = await TestServer.StartAsync();
             using var phone = new DeviceProcess(server);
 
+            // The next videos show once the first sync ends, without leaving their tab.
+            phone.WaitForScreen("\"Pizza night\"");
             AfterFirstSync(phone);
 
             Assert.Equal(new[] { "2 (0) become available for S. Start with this one",
@@ -108,6 +110,25 @@ namespace TELVERIX.Tests
             phone.Run("back");
 
             Assert.StartsWith("[HomeActivity]", phone.WaitForScreen("\"1 channel still 1 video to see. From 1 to 1\""));
+        }
+
+        [Fact]
+        public async Task ASeenChangeOnAChannelPage_IsGoneFromTheNextVideosOnReturn()
+        {
+            await using var server = await TestServer.StartAsync();
+            using var phone = new DeviceProcess(server);
+            AfterFirstSync(phone);
+            NextToSee(phone);
+
+            phone.Run("start ChannelActivity {\"ChannelId\":\"" + TestServer.CookId + "\",\"Title\":\"Cooking Lab\"}");
+            Assert.Contains("[ChannelActivity]", phone.WaitForScreen("#episode_row_seenCheckbox [ ]"));
+            phone.Run("check episode_row_seenCheckbox 1");
+            phone.WaitForScreen("#episode_row_seenCheckbox [x]");
+            phone.Run("back");
+
+            Assert.Equal(new[] { Day("2024-02-20"), "Sleepy cat", Day("2024-02-05"), "Cat vs cucumber", "ad",
+                Day("2024-01-15"), "Bread basics", Day("2024-01-10"), "Cat meets box" },
+                Rows(phone.ScreenWhen(s => s.StartsWith("[HomeActivity]") && !s.Contains("\"Pizza night\""), 10000)));
         }
 
         [Fact]

@@ -254,8 +254,8 @@ namespace TELVERIX.ViewModels
         }
         private async Task MarkGroupAsSomethingnAsync(VideoGroupViewModel[] targetGroups, bool seen)
         {
-            // An empty array returns without sending any request.
-            if (targetGroups?.Any() == false)
+            // An empty array, or one with no group selected, returns without sending any request.
+            if (targetGroups?.Any(g => g != null) != true)
                 return;
 
             // Ad slot groups are never given Data here, so they drop out of the marking.

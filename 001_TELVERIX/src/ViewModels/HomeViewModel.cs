@@ -68,6 +68,7 @@ namespace TELVERIX.ViewModels
             if (IsUserOnPage)
             {
                 LoadSubscriptionsAsync(true);
+                LoadNextEpisodesAsync(false, true);
             }
         }
 
@@ -100,6 +101,7 @@ namespace TELVERIX.ViewModels
             if (navMode == PageNavigationMode.Back && _notUpToDate)
             {
                 LoadSubscriptionsAsync(true);
+                LoadNextEpisodesAsync(false, true);
             }
             return base.OnNavigatedToCoreAsync(navMode, context);
         }
@@ -341,7 +343,7 @@ namespace TELVERIX.ViewModels
                 }
                 catch (Exception e)
                 {
-                    ErrorManagementService.RecordExceptionForAnalytic(e, nameof(HomeViewModel), nameof(InitAsync));
+                    ErrorManagementService.RecordExceptionForAnalytic(e, nameof(HomeViewModel), nameof(LoadSubscriptionsAsync));
                 }
                 finally
                 {

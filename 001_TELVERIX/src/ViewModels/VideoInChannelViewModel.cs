@@ -77,9 +77,12 @@ namespace TELVERIX.ViewModels
                 await minDelay;
                 ErrorManagementService.RecordExceptionForAnalytic(e, nameof(VideoViewModel), nameof(UpdateSeenInfoAsync));
                 // Suppresses the save for the reverting assignment below, which would otherwise
-                // send the failed value back in the opposite direction.
+                // send the failed value back in the opposite direction. The failed value is
+                // reverted, not the current one, which a later change may already have set; the
+                // flag is rearmed even when nothing changed.
                 UpdateSeenInfoOnNextChange = false;
-                IsSeen = !IsSeen;
+                IsSeen = !value;
+                UpdateSeenInfoOnNextChange = true;
                 // IsSeen has already been reverted here, so true means marking as not seen failed,
                 // and the message is chosen to match.
                 if (IsSeen)
