@@ -105,7 +105,7 @@ namespace Device
         private static IEnumerable<(View View, int Depth)> VisibleViews()
         {
             var top = Host.Top;
-            var views = top == null ? Enumerable.Empty<(View, int)>() : Visible(top.Window, 0);
+            var views = top == null ? Enumerable.Empty<(View, int)>() : Visible(top.DecorView, 0);
             return views.Concat(Host.PopupWindows.SelectMany(p => Visible(p.ContentView, 1)));
         }
 
@@ -198,7 +198,7 @@ namespace Device
         private static void Back()
         {
             if (Host.Dialogs.Count > 0)
-                Host.Dialogs.Last().Dismiss();
+                Host.Dialogs.Last().Cancel();
             else if (Host.PopupMenus.Count > 0)
                 Host.PopupMenus.Last().Dismiss();
             else

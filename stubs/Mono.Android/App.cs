@@ -34,10 +34,6 @@ namespace Android.OS
     {
     }
 
-    public class PersistableBundle : Java.Lang.Object
-    {
-    }
-
     public interface IParcelable
     {
     }
@@ -271,13 +267,14 @@ namespace Android.App
     /// </summary>
     public class Activity : ContextWrapper
     {
-        private ViewGroup _window;
+        private Window _window;
 
         public Intent Intent { get; set; }
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         internal bool IsResumed { get; private set; }
         internal IMenu OptionsMenu { get; private set; }
-        internal ViewGroup Window => _window ?? (_window = new Android.Widget.FrameLayout(this));
+        public Window Window => _window ?? (_window = new Window(new Android.Widget.FrameLayout(this)));
+        internal ViewGroup DecorView => (ViewGroup)Window.DecorView;
 
         protected internal virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -301,7 +298,7 @@ namespace Android.App
         {
         }
 
-        public virtual void OnSaveInstanceState(Bundle outState, PersistableBundle outPersistentState)
+        protected virtual void OnSaveInstanceState(Bundle outState)
         {
         }
 
@@ -315,13 +312,13 @@ namespace Android.App
 
         public void SetContentView(int layoutResId)
         {
-            Window.RemoveAllViews();
-            LayoutInflater.Inflate(layoutResId, Window, true);
+            DecorView.RemoveAllViews();
+            LayoutInflater.Inflate(layoutResId, DecorView, true);
         }
 
-        public T FindViewById<T>(int id) where T : View => Window.FindViewById<T>(id);
+        public T FindViewById<T>(int id) where T : View => DecorView.FindViewById<T>(id);
 
-        public View FindViewById(int id) => Window.FindViewById(id);
+        public View FindViewById(int id) => DecorView.FindViewById(id);
 
         public void Finish() => Android.Host.Finish(this);
 
@@ -331,6 +328,8 @@ namespace Android.App
         {
             IsResumed = true;
             OnResume();
+            // Its window shows once it has resumed.
+            DecorView.DispatchAttached(true);
             if (OptionsMenu == null)
             {
                 OptionsMenu = new Menu();
@@ -344,6 +343,10 @@ namespace Android.App
             OnPause();
         }
 
-        internal virtual void PerformDestroy() => OnDestroy();
+        internal virtual void PerformDestroy()
+        {
+            OnDestroy();
+            DecorView.DispatchAttached(false);
+        }
     }
 }

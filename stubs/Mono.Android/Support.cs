@@ -312,7 +312,18 @@ namespace Android.Support.V7.App
         internal string Message { get; private set; }
         internal List<(string Text, EventHandler<DialogClickEventArgs> Handler)> Buttons { get; } = new List<(string, EventHandler<DialogClickEventArgs>)>();
 
+        public event EventHandler CancelEvent;
+
         public void Dismiss() => Android.Host.Dialogs.Remove(this);
+
+        /// <summary>
+        /// The back key on a dialog: it goes, and its cancel listeners hear of it.
+        /// </summary>
+        internal void Cancel()
+        {
+            Dismiss();
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+        }
 
         internal string Describe() => "dialog: " + Title + " | " + Message?.Replace("\n", "\\n") + " | " + string.Join(" ", Buttons.Select(b => "[" + b.Text + "]"));
 

@@ -149,6 +149,29 @@ namespace Android.Views
         NoTitle = 1
     }
 
+    /// <summary>
+    /// An activity's window: its decor view holds the activity's content.
+    /// </summary>
+    public class Window : Java.Lang.Object
+    {
+        internal Window(View decorView)
+        {
+            DecorView = decorView;
+        }
+
+        public View DecorView { get; }
+    }
+
+    /// <summary>
+    /// Thrown, as on a phone, when a popup is shown over a view that is in no shown window.
+    /// </summary>
+    public class WindowManagerBadTokenException : Exception
+    {
+        public WindowManagerBadTokenException(string message) : base(message)
+        {
+        }
+    }
+
     public interface IMenuItem
     {
         int ItemId { get; }
@@ -224,7 +247,31 @@ namespace Android.Views
         public float Alpha { get; set; } = 1;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
 
+        public bool IsAttachedToWindow { get; private set; }
+
         public event EventHandler Click;
+
+        protected virtual void OnAttachedToWindow()
+        {
+        }
+
+        protected virtual void OnDetachedFromWindow()
+        {
+        }
+
+        /// <summary>
+        /// The view, and its children, come into a shown window or leave it.
+        /// </summary>
+        internal virtual void DispatchAttached(bool attached)
+        {
+            if (IsAttachedToWindow == attached)
+                return;
+            IsAttachedToWindow = attached;
+            if (attached)
+                OnAttachedToWindow();
+            else
+                OnDetachedFromWindow();
+        }
 
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
 
@@ -312,12 +359,24 @@ namespace Android.Views
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             child.Parent = this;
             _children.Insert(index < 0 ? _children.Count : index, child);
+            if (IsAttachedToWindow)
+                child.DispatchAttached(true);
         }
 
         public void RemoveView(View view)
         {
             if (_children.Remove(view))
+            {
                 view.Parent = null;
+                view.DispatchAttached(false);
+            }
+        }
+
+        internal override void DispatchAttached(bool attached)
+        {
+            base.DispatchAttached(attached);
+            foreach (var child in _children.ToList())
+                child.DispatchAttached(attached);
         }
 
         public void RemoveAllViews()

@@ -400,7 +400,12 @@ namespace Android.Widget
         public bool OutsideTouchable { get; set; }
         public bool IsShowing => Android.Host.PopupWindows.Contains(this);
 
-        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y) => Android.Host.PopupWindows.Add(this);
+        public void ShowAtLocation(View parent, GravityFlags gravity, int x, int y)
+        {
+            if (!parent.IsAttachedToWindow)
+                throw new WindowManagerBadTokenException("Unable to add window -- token null is not valid; is your activity running?");
+            Android.Host.PopupWindows.Add(this);
+        }
 
         public void Dismiss() => Android.Host.PopupWindows.Remove(this);
     }

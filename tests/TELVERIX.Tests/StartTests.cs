@@ -22,8 +22,10 @@ namespace TELVERIX.Tests
             restarted.WaitForScreen("[HomeActivity]");
         }
 
-        [Fact]
-        public async Task ATokenTheServerRefuses_ShowsTheLostAuthorizationDialog_ThenTheSignInPageSignedOut()
+        [Theory]
+        [InlineData("menu Yes")]
+        [InlineData("back")]
+        public async Task ATokenTheServerRefuses_ShowsTheLostAuthorizationDialog_ThenTheSignInPageSignedOut(string dismiss)
         {
             string dataDir;
             await using (var server = await TestServer.StartAsync())
@@ -45,7 +47,7 @@ namespace TELVERIX.Tests
             }
 
             // With the server gone, a sign-in page that stays up shows that no token is left.
-            restarted.Run("menu " + Strings.Global_Yes);
+            restarted.Run(dismiss);
             restarted.WaitForScreen("#startup_webview url=" + restartedServer.Root + "o/oauth2/v2/auth?client_id=" + Uri.EscapeDataString(Droid.Setup.ClientId) + "&");
         }
     }

@@ -25,7 +25,9 @@ namespace TELVERIX.Droid.Controls
         private static Typeface InitTypeFace()
         {
             // Multiplies FontSizeFactor by the chosen size. Starting from 1, Big gives 1.1, so
-            // 20 px text becomes 22 px. A size not listed leaves the factor unchanged.
+            // 20 px text becomes 22 px. A size not listed leaves it at 1.
+            // It starts again from 1 each time, so a rebuild does not compound the old factor.
+            FontSizeFactor = 1;
             switch (LocalSettingsService.UI_FontSize)
             {
                 case TelverixFontSize.ExtraSmall:

@@ -25,7 +25,9 @@ namespace TELVERIX.Droid.Controls
         private static Typeface InitTypeFace()
         {
             // FontSizeFactor is multiplied by the chosen size. From 1, Bigger gives 1.25, so 16
-            // px text becomes 20 px. Unlisted sizes leave it as is.
+            // px text becomes 20 px. Unlisted sizes leave it at 1.
+            // It starts again from 1 each time, so a rebuild does not compound the old factor.
+            FontSizeFactor = 1;
             switch (LocalSettingsService.UI_FontSize)
             {
                 case TelverixFontSize.ExtraSmall:

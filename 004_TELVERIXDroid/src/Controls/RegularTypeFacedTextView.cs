@@ -25,7 +25,9 @@ namespace TELVERIX.Droid.Controls
         private static Typeface InitTypeFace()
         {
             // Scales FontSizeFactor by the chosen size. From 1, ExtraSmall gives 0.75, so 16 px text
-            // becomes 12 px. Other sizes keep the factor as it is.
+            // becomes 12 px. Other sizes keep 1.
+            // It starts again from 1 each time, so a rebuild does not compound the old factor.
+            FontSizeFactor = 1;
             switch (LocalSettingsService.UI_FontSize)
             {
                 case TelverixFontSize.ExtraSmall:

@@ -33,7 +33,8 @@ namespace TELVERIX.Droid.Controls
         private void Initialize()
         {
             Visibility = ViewStates.Gone;
-            // These are static service events, so the handlers run for every instance created.
+            // These are static service events, so the handlers run for every instance created,
+            // until the view leaves its window.
             SynchronizationService.SynchronisationStarted += OnSynchronisationStarted;
             SynchronizationService.SynchronisationEnded += OnSynchronisationEnded;
             SynchronizationService.SynchronisationProgressing += OnSynchronisationProgressing;
@@ -55,6 +56,25 @@ namespace TELVERIX.Droid.Controls
             _synchronizationStatusViewLayoutProgressBar.IndeterminateDrawable.SetColorFilter(_normalColor.Value, PorterDuff.Mode.SrcIn);
             // Shows the state of a sync that was already running when this view was created.
             SetSyncLabel(SynchronizationService.Instance.CurrentSyncProgress);
+        }
+        protected override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            // Back in a window after leaving one: removing first keeps one handler each.
+            SynchronizationService.SynchronisationStarted -= OnSynchronisationStarted;
+            SynchronizationService.SynchronisationEnded -= OnSynchronisationEnded;
+            SynchronizationService.SynchronisationProgressing -= OnSynchronisationProgressing;
+            SynchronizationService.SynchronisationStarted += OnSynchronisationStarted;
+            SynchronizationService.SynchronisationEnded += OnSynchronisationEnded;
+            SynchronizationService.SynchronisationProgressing += OnSynchronisationProgressing;
+        }
+        protected override void OnDetachedFromWindow()
+        {
+            base.OnDetachedFromWindow();
+            // The static events would otherwise keep this view and its activity alive.
+            SynchronizationService.SynchronisationStarted -= OnSynchronisationStarted;
+            SynchronizationService.SynchronisationEnded -= OnSynchronisationEnded;
+            SynchronizationService.SynchronisationProgressing -= OnSynchronisationProgressing;
         }
         private void OnSynchronisationProgressing(object sender, SyncProgress e)
         {

@@ -73,9 +73,9 @@ namespace TELVERIX.Droid.Services
                 Focusable = false,
                 OutsideTouchable = true
             };
-            // The popup is anchored to its own content view. Its MatchParent size makes it cover
-            // the whole screen, centered.
-            CurrentPopup.ShowAtLocation(popupLayout, GravityFlags.Center, 0, 0);
+            // The popup is anchored to the activity's window, its own content view having none
+            // yet. Its MatchParent size makes it cover the whole screen, centered.
+            CurrentPopup.ShowAtLocation(CrossCurrentActivity.Current.Activity.Window.DecorView, GravityFlags.Center, 0, 0);
 
             return CurrentPopup;
         }
@@ -139,12 +139,12 @@ namespace TELVERIX.Droid.Services
             builder.SetTitle(title);
             builder.SetMessage(content);
 
-            // The task completes only when a button is pressed. If the dialog is dismissed any
-            // other way, such as with the back key or an outside tap, the task never completes.
+            // The task completes when a button is pressed; a dialog cancelled with the back key or
+            // an outside tap answers no.
             var tcs = new TaskCompletionSource<bool>();
             builder.SetPositiveButton(Strings.Global_Yes, delegate { tcs.SetResult(true); });
             builder.SetNegativeButton(Strings.Global_No, delegate { tcs.SetResult(false); });
-            builder.Show();
+            builder.Show().CancelEvent += delegate { tcs.TrySetResult(false); };
 
             return tcs.Task;
         }
@@ -201,11 +201,11 @@ namespace TELVERIX.Droid.Services
             builder.SetTitle(Strings.Global_LostAuthorizationTitle);
             builder.SetMessage(Strings.Global_LostAuthorizationContent);
 
-            // There is only a positive button. Dismissing the dialog without pressing it leaves
-            // the returned task pending.
+            // There is only a positive button; a dialog cancelled with the back key has been read
+            // as well.
             var tcs = new TaskCompletionSource<bool>();
             builder.SetPositiveButton(Strings.Global_Yes, delegate { tcs.SetResult(true); });
-            builder.Show();
+            builder.Show().CancelEvent += delegate { tcs.TrySetResult(true); };
 
             return tcs.Task;
         }

@@ -142,15 +142,17 @@ namespace TELVERIX.Droid.Views.Channel
 
 			var spannable = new SpannableString (spannableText);
 
+			int searchFrom = 0;
 			for (int i = 0; i < keywords.Length; i++)
 			{
 				string keyword = keywords[i];
 
-				// The span starts one character before the first match and ends one after it, so
-				// for "a" at index 2 it covers indexes 1 to 3. A keyword that also occurs inside
-				// an earlier keyword is matched at that earlier place.
-				int pos1 = spannableText.IndexOf(keyword) - 1;
+				// The span starts one character before the match and ends one after it, so for
+				// "a" at index 2 it covers indexes 1 to 3. The match is searched past the previous
+				// tag, so a keyword that also occurs inside an earlier one gets its own place.
+				int pos1 = spannableText.IndexOf(keyword, searchFrom) - 1;
 				int pos2 = pos1 + keyword.Length + 2;
+				searchFrom = pos2;
 
 				spannable.SetSpan(
 					new BackgroundColorSpan(keywordBackgroundColor),

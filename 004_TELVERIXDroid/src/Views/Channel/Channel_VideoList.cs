@@ -103,8 +103,9 @@ namespace TELVERIX.Droid.Views.Channel
 			View view = inflater.Inflate(Resource.Layout.Channel_VideoListFragment, null);
 
 			_viewModel = (Activity as ChannelActivity).ViewModel;
-			// This subscription is removed only in OnDestroy, so each view recreation without a
-			// destroy adds another handler.
+			// Removed before it is added, so a view recreated without a destroy keeps one handler;
+			// OnDestroy removes it.
+			_viewModel.PropertyChanged -= ViewModel_PropertyChanged;
 			_viewModel.PropertyChanged += ViewModel_PropertyChanged;
 
             _scrollToLastSeenButton = view.FindViewById<View>(Resource.Id.recycler_scrollToLastSeenEpisode_button);

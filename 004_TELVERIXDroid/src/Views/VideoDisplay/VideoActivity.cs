@@ -161,9 +161,9 @@ namespace TELVERIX.Droid.Views.VideoDisplay
             }
         }
 
-        public override void OnSaveInstanceState(Bundle outState, PersistableBundle outPersistentState)
+        protected override void OnSaveInstanceState(Bundle outState)
         {
-            base.OnSaveInstanceState(outState, outPersistentState);
+            base.OnSaveInstanceState(outState);
             _webView.SaveState(outState);
         }
 
