@@ -359,17 +359,12 @@ namespace Android.Views
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             child.Parent = this;
             _children.Insert(index < 0 ? _children.Count : index, child);
-            if (IsAttachedToWindow)
-                child.DispatchAttached(true);
         }
 
         public void RemoveView(View view)
         {
             if (_children.Remove(view))
-            {
                 view.Parent = null;
-                view.DispatchAttached(false);
-            }
         }
 
         internal override void DispatchAttached(bool attached)
