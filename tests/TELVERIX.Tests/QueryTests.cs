@@ -8,7 +8,6 @@ using SQLite;
 using TELVERIX.DataAccess;
 using TELVERIX.DataAccess.Infra;
 using TELVERIX.DataAccess.Login;
-using TELVERIX.DataAccessS.Infra;
 using TELVERIX.Domain;
 using Xunit;
 

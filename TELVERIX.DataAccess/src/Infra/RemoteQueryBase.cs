@@ -9,7 +9,6 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using TELVERIX.DataAccess.Login;
-using TELVERIX.DataAccessS.Infra;
 
 namespace TELVERIX.DataAccess.Infra
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using TELVERIX.AsyncHelpers;
 using System.Threading.Tasks;
-using TELVERIX.DataAccessS.Infra;
 using System.Threading;
 namespace TELVERIX.DataAccess.Infra
 {

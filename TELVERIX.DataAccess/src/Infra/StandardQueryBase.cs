@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using TELVERIX.AsyncHelpers;
 using TELVERIX.DataAccess.Login;
-using TELVERIX.DataAccessS.Infra;
 using TELVERIX.Domain;
 using TELVERIX.Helpers;
 

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using SQLite;
 
-namespace TELVERIX.DataAccessS.Infra
+namespace TELVERIX.DataAccess.Infra
 {
     /// <summary>
     /// Adds ETag storage on top of StandardQueryBase: one shared static connection to etags.db
