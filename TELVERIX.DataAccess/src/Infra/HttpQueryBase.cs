@@ -29,8 +29,7 @@ namespace TELVERIX.DataAccess.Infra
 
         internal static Task EnsureEtagDbInitAsync()
         {
-            Task initTask = _InitTask;
-            return initTask;
+            return _InitTask;
         }
 
         private static Task InitDbAsync()

@@ -95,8 +95,7 @@ namespace TELVERIX.DataAccess.Infra
 
         protected async Task<HttpClient> GetHttpClientAsync()
         {
-            var result = await CreateHttpClientAsync(NeedAConnectedUser).ConfigureAwait(false);
-            return result;
+            return await CreateHttpClientAsync(NeedAConnectedUser).ConfigureAwait(false);
         }
 
         internal static async Task<HttpClient> CreateHttpClientAsync(bool needAConnectedUser)
