@@ -16,7 +16,7 @@ namespace TELVERIX.DataAccess
         Task SetVideoAsNotSeenAsync(string userId, string videoId, string channelId);
         Task SetVideosAsNotSeenAsync(string userId, List<string> videoIds, string channelId);
 
-        Task SetVideoAsSeenAsync(string userId, string videoId, string channelI);
+        Task SetVideoAsSeenAsync(string userId, string videoId, string channelId);
         Task SetVideosAsSeenAsync(string id, List<string> videoIds, string channelId);
     }
 }

@@ -7,11 +7,11 @@ namespace TELVERIX.DataAccess.Infra
     /// </summary>
     public class NotAuthorizedException : Exception
     {
-        public NotAuthorizedException(string messsage) : base(messsage)
+        public NotAuthorizedException(string message) : base(message)
         {
         }
 
-        public NotAuthorizedException(string messsage, Exception innerException) : base(messsage, innerException)
+        public NotAuthorizedException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

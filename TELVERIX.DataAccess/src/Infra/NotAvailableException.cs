@@ -4,14 +4,14 @@ namespace TELVERIX.DataAccess.Infra
 {
     public class NotAvailableException : Exception
     {
-        public NotAvailableException(string messsage) : base(messsage)
+        public NotAvailableException(string message) : base(message)
         {
         }
 
         /// <summary>
         /// Wrap the underlying exception so callers keep the cause of unavailability.
         /// </summary>
-        public NotAvailableException(string messsage, Exception innerException) : base(messsage, innerException)
+        public NotAvailableException(string message, Exception innerException) : base(message, innerException)
         {
         }
     }

@@ -26,10 +26,10 @@ namespace TELVERIX.DataAccess.Infra
         protected static Dictionary<string, Dictionary<string, Object>> InMemoryCaches = new Dictionary<string, Dictionary<string, Object>>();
         protected static IVideoWatchedStorageService VideoWatchedStorageService { get; private set; }
 
-        protected Dictionary<string, object> GetInMemoryCacheForQuery(Type tye)
+        protected Dictionary<string, object> GetInMemoryCacheForQuery(Type type)
         {
             Dictionary<string, object> result;
-            var typeName = tye.Name;
+            var typeName = type.Name;
             // Read under the lock too: a Dictionary read is not safe while another thread inserts.
             lock (InMemoryCaches)
                 if (InMemoryCaches.TryGetValue(typeName, out result))
