@@ -17,6 +17,6 @@ namespace TELVERIX.DataAccess
         Task SetVideosAsNotSeenAsync(string userId, List<string> videoIds, string channelId);
 
         Task SetVideoAsSeenAsync(string userId, string videoId, string channelId);
-        Task SetVideosAsSeenAsync(string id, List<string> videoIds, string channelId);
+        Task SetVideosAsSeenAsync(string userId, List<string> videoIds, string channelId);
     }
 }

@@ -21,10 +21,10 @@ namespace TELVERIX.DataAccess
             get { return "unused"; }
         }
 
-        public SetVideosAsNotSeenQuery(List<string> videoId, string channelId)
+        public SetVideosAsNotSeenQuery(List<string> videoIds, string channelId)
         {
             _channelId = channelId;
-            _videoIds = videoId;
+            _videoIds = videoIds;
         }
 
         protected override async Task<List<SeenVideo>> ExecuteRemoteAsync(CancellationToken cancellationToken)

@@ -21,10 +21,10 @@ namespace TELVERIX.DataAccess
             get { return "unused"; }
         }
 
-        public SetVideosAsSeenQuery(List<string> videoId, string channelId)
+        public SetVideosAsSeenQuery(List<string> videoIds, string channelId)
         {
             _channelId = channelId;
-            _videoIds = videoId;
+            _videoIds = videoIds;
         }
 
         protected override async Task<List<SeenVideo>> ExecuteRemoteAsync(CancellationToken cancellationToken)
