@@ -50,7 +50,7 @@ namespace TELVERIX.Droid.Views.VideoDisplay
         public override Android.Support.V4.App.Fragment GetItem(int position)
         {
             // Builds a new fragment on every call. A position past the list throws.
-            var fragments = new List<Func<Android.Support.V4.App.Fragment>> { () => (Android.Support.V4.App.Fragment)new Video_InfoFragment(), };
+            var fragments = new List<Func<Android.Support.V4.App.Fragment>> { () => new Video_InfoFragment(), };
             return fragments[position]();
         }
 
