@@ -37,9 +37,6 @@ namespace TELVERIX.Droid.Services
             var appInfo = pm.GetPackageInfo(context.ApplicationContext.PackageName, 0);
             var version = appInfo.VersionCode;
 
-            // This second lookup repeats the one above, and its result is not read.
-            var packageInfo = context.ApplicationContext.PackageManager.GetPackageInfo(context.ApplicationContext.PackageName, 0);
-
             tracker.AppName = "Youtube Channel Tracker Android";
             // The version reported is the integer version code, not the version name.
             tracker.AppVersion = version.ToString();
