@@ -6,10 +6,6 @@ namespace TELVERIX.Droid.Helpers
     /// </summary>
     public static class ThemeHelper
     {
-        /// <summary>
-        /// This field is never assigned or read by the members shown here.
-        /// </summary>
-        static int? _selectedColor;
         public static int ForegroundColor { get => Resource.Color.foreground; }
         public static int BackgroundPlaceHolder { get => Resource.Drawable.back_placeholder; }
         public static int SelectedColor { get => Resource.Color.theme_blue; }
