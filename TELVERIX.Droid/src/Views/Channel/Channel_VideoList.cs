@@ -343,16 +343,16 @@ namespace TELVERIX.Droid.Views.Channel
 				switch (viewType)
 				{
 					case 0:
-						var restoCheckboxS = LayoutInflater.From(parent.Context).
+						var seasonView = LayoutInflater.From(parent.Context).
 									Inflate(Resource.Layout.ChSelIt_Channel_VideoListSeasonView, parent, false);
 
-						return new ChannelVideoViewHolder(restoCheckboxS, true);
+						return new ChannelVideoViewHolder(seasonView, true);
 
 					case 1:
-						var restoCheckbox = LayoutInflater.From(parent.Context).
+						var episodeView = LayoutInflater.From(parent.Context).
 									Inflate(Resource.Layout.ChSelIt_Channel_VideoListEpisodeView, parent, false);
 
-						return new ChannelVideoViewHolder(restoCheckbox, false);
+						return new ChannelVideoViewHolder(episodeView, false);
 
 					case 3:
 						return new ChannelVideoViewHolder(LayoutInflater.From(parent.Context).
