@@ -41,12 +41,12 @@ namespace TELVERIX.Droid.Views.Channel
 
         readonly Android.Support.V7.Widget.LinearLayoutManager _layoutManager;
 
-        readonly View _scrollToNetxView;
+        readonly View _scrollToNextView;
 
-        public VideosRecyclerViewScrollListener(Android.Support.V7.Widget.RecyclerView recyclerView, View scrollToNetxView)
+        public VideosRecyclerViewScrollListener(Android.Support.V7.Widget.RecyclerView recyclerView, View scrollToNextView)
         {
             _layoutManager = recyclerView.GetLayoutManager() as Android.Support.V7.Widget.LinearLayoutManager;
-            this._scrollToNetxView = scrollToNetxView;
+            this._scrollToNextView = scrollToNextView;
         }
 
         public override void OnScrolled(Android.Support.V7.Widget.RecyclerView recyclerView, int dx, int dy)
@@ -64,16 +64,16 @@ namespace TELVERIX.Droid.Views.Channel
                 var lastVisibleItemPosition = _layoutManager.FindLastVisibleItemPosition();
                 if (PositionOfNextToSeeItem > lastVisibleItemPosition)
                 {
-                    _scrollToNetxView.Visibility = ViewStates.Visible;
+                    _scrollToNextView.Visibility = ViewStates.Visible;
                 }
                 else
                 {
-                    _scrollToNetxView.Visibility = ViewStates.Gone;
+                    _scrollToNextView.Visibility = ViewStates.Gone;
                 }
             }
             else
             {
-                _scrollToNetxView.Visibility = ViewStates.Gone;
+                _scrollToNextView.Visibility = ViewStates.Gone;
             }
         }
     }
@@ -392,7 +392,7 @@ namespace TELVERIX.Droid.Views.Channel
 
                 NotifyPropertyChangedEventSubscription _videoViewModelInpcSubscription;
 
-				readonly ImageView _videoThumbmail;
+				readonly ImageView _videoThumbnail;
 				readonly ImageView _moreActionButton;
 
 				readonly View _episodeLoader;
@@ -446,7 +446,7 @@ namespace TELVERIX.Droid.Views.Channel
                     }
 					else
 					{
-						_videoThumbmail = view.FindViewById<ImageView>(Resource.Id.episode_row_thumbnail);
+						_videoThumbnail = view.FindViewById<ImageView>(Resource.Id.episode_row_thumbnail);
 						_moreActionButton = view.FindViewById<ImageView>(Resource.Id.episode_row_actionButton);
 						_moreActionButton.SetImageResource(ThemeHelper.MoreActionDrawable);
 
@@ -504,7 +504,7 @@ namespace TELVERIX.Droid.Views.Channel
                     }
 					else if (IsSeason)
 					{
-						FilSeason(item.Item1);
+						FillSeason(item.Item1);
 					}
 					else if (IsWholeListHeader)
 					{
@@ -592,7 +592,7 @@ namespace TELVERIX.Droid.Views.Channel
 				private void FillEpisode(VideoInChannelViewModel ep)
 				{
 					_mainText.Text = ep.Video.Title;
-					SetWholeImage(ep.Video.ThumbnailMedium, _videoThumbmail);
+					SetWholeImage(ep.Video.ThumbnailMedium, _videoThumbnail);
 
                     _wholeView.Alpha = 1;
 
@@ -639,7 +639,7 @@ namespace TELVERIX.Droid.Views.Channel
 					}
 				}
 
-				private void FilSeason(VideoGroupViewModel group)
+				private void FillSeason(VideoGroupViewModel group)
 				{
 					_mainText.Text = group.Label;
 				}
