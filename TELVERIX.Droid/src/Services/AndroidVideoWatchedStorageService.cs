@@ -223,23 +223,23 @@ namespace TELVERIX.Droid.Services
     /// </summary>
     class SingleValueEventListener<T> : Java.Lang.Object, IValueEventListener
     {
-        TaskCompletionSource<List<T>> _taskcCompletionSource;
+        TaskCompletionSource<List<T>> _taskCompletionSource;
         readonly Func<object,object,T> _mapper;
 
         public Task<List<T>> GetResultsAsync()
         {
-            return _taskcCompletionSource.Task;
+            return _taskCompletionSource.Task;
         }
 
         public SingleValueEventListener(Func<object, object, T> mapper)
         {
-            _taskcCompletionSource = new TaskCompletionSource<List<T>>();
+            _taskCompletionSource = new TaskCompletionSource<List<T>>();
             _mapper = mapper;
         }
 
         public void OnCancelled(DatabaseError error)
         {
-            _taskcCompletionSource.TrySetException(new Exception(error.Code + " - " + error.Details));
+            _taskCompletionSource.TrySetException(new Exception(error.Code + " - " + error.Details));
         }
 
         public void OnDataChange(DataSnapshot snapshot)
@@ -249,7 +249,7 @@ namespace TELVERIX.Droid.Services
             // If the node is missing, the result is an empty list rather than an error.
             if (snapshot.Value == null)
             {
-                _taskcCompletionSource.TrySetResult(toReturn);
+                _taskCompletionSource.TrySetResult(toReturn);
                 return;
             }
 
@@ -259,7 +259,7 @@ namespace TELVERIX.Droid.Services
             foreach (System.Collections.DictionaryEntry dictionnaryEntry in valueDictionnary)
                 toReturn.Add(_mapper(dictionnaryEntry.Key, dictionnaryEntry.Value));
 
-            _taskcCompletionSource.TrySetResult(toReturn);
+            _taskCompletionSource.TrySetResult(toReturn);
         }
     }
 }
