@@ -8,7 +8,7 @@ namespace TELVERIX.Services
         void NavigateToStartupPage();
         void NavigateBack();
         void NavigateToHomePage();
-        void NavigateToChannelPage(NavigateToChannelParam channelId);
+        void NavigateToChannelPage(NavigateToChannelParam param);
         void NavigateToVideoPage(NavigateToVideoParam param);
 
         void DisplayChangeLogAsync();
