@@ -168,7 +168,7 @@ namespace TELVERIX.ViewModels
                     // Fetches at most 300 unseen videos and groups them by local publication day;
                     // the uppercase long date string is both the key and the header label. Items
                     // get no parent and an empty channel id.
-                    List<KeyedList<VideoGroupViewModel, VideoInChannelViewModel>> nExtVideosGrouped =
+                    List<KeyedList<VideoGroupViewModel, VideoInChannelViewModel>> nextVideosGrouped =
                         (await new GetVideoNotSeenQuery().ExecuteAsync(300))
                         .Select(v => new VideoInChannelViewModel(null, v, false, string.Empty))
                         .GroupBy(v => v.Video.PublishedAt.ToLocalTime().ToString("D").ToUpperInvariant())
@@ -185,7 +185,7 @@ namespace TELVERIX.ViewModels
                     if (!ServiceLocator.Resolve<IInAppPurchaseManager>().IsRemoveAdsBuyed)
                     {
 
-                        if (nExtVideosGrouped.Any())
+                        if (nextVideosGrouped.Any())
                         {
                             int nb = 0;
                             bool isOneGroupInserted = false;
@@ -193,13 +193,13 @@ namespace TELVERIX.ViewModels
                             // slot is three positions on, so every ad follows two day groups. With
                             // 4 day groups this gives D D A D D A; with 1 or 2 groups the loop
                             // does not run.
-                            for (int i = 2; i < nExtVideosGrouped.Count; i += 3)
+                            for (int i = 2; i < nextVideosGrouped.Count; i += 3)
                             {
                                 int index = nb++ % 2;
                                 KeyedList<VideoGroupViewModel, VideoInChannelViewModel> adsGroup
                                     = new KeyedList<VideoGroupViewModel, VideoInChannelViewModel>(new VideoGroupViewModel(null));
 
-                                nExtVideosGrouped.Insert(i, adsGroup);
+                                nextVideosGrouped.Insert(i, adsGroup);
                                 isOneGroupInserted = true;
                             }
 
@@ -209,7 +209,7 @@ namespace TELVERIX.ViewModels
                             {
                                 KeyedList<VideoGroupViewModel, VideoInChannelViewModel> adsGroup
                                     = new KeyedList<VideoGroupViewModel, VideoInChannelViewModel>(new VideoGroupViewModel(null));
-                                nExtVideosGrouped.Add(adsGroup);
+                                nextVideosGrouped.Add(adsGroup);
                             }
                         }
                     }
@@ -218,7 +218,7 @@ namespace TELVERIX.ViewModels
                     // TO FLAT LIST
 
                     List<Tuple<VideoGroupViewModel, VideoInChannelViewModel>> nextEpisodes = new List<Tuple<VideoGroupViewModel, VideoInChannelViewModel>>();
-                    foreach (KeyedList<VideoGroupViewModel, VideoInChannelViewModel> grp in nExtVideosGrouped)
+                    foreach (KeyedList<VideoGroupViewModel, VideoInChannelViewModel> grp in nextVideosGrouped)
                     {
                         // The flattened list pairs each header (group, null) with its rows (null,
                         // video); consumers tell them apart by which item is null. Ad groups add a
