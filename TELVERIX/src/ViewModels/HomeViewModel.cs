@@ -187,7 +187,6 @@ namespace TELVERIX.ViewModels
 
                         if (nextVideosGrouped.Any())
                         {
-                            int nb = 0;
                             bool isOneGroupInserted = false;
                             // An ad group goes at index 2, 5, 8…: after each insertion the next
                             // slot is three positions on, so every ad follows two day groups. With
@@ -195,7 +194,6 @@ namespace TELVERIX.ViewModels
                             // does not run.
                             for (int i = 2; i < nextVideosGrouped.Count; i += 3)
                             {
-                                int index = nb++ % 2;
                                 KeyedList<VideoGroupViewModel, VideoInChannelViewModel> adsGroup
                                     = new KeyedList<VideoGroupViewModel, VideoInChannelViewModel>(new VideoGroupViewModel(null));
 
