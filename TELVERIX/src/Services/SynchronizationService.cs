@@ -210,9 +210,7 @@ namespace TELVERIX.Services
         {
             return Task.Run(async () =>
             {
-                var res = await StartInternalAsync(force, fromBackground).ConfigureAwait(false);
-
-                return res;
+                return await StartInternalAsync(force, fromBackground).ConfigureAwait(false);
             });
         }
 
