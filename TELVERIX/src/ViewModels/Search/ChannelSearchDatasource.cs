@@ -232,8 +232,7 @@ namespace TELVERIX.ViewModels.Search
 
                 foreach (var infoOnHome in infoList)
                 {
-                    ChannelInfoLight channel;
-                        channel = new ChannelInfoLight { Title = infoOnHome.Title, Id = infoOnHome.Id, ThumbnailDefault = infoOnHome.ImagePosterUrl };
+                    var channel = new ChannelInfoLight { Title = infoOnHome.Title, Id = infoOnHome.Id, ThumbnailDefault = infoOnHome.ImagePosterUrl };
 
                     Add(new SearchResultViewModel(channel, true));
                 }
