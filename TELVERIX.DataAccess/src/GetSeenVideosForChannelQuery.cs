@@ -21,6 +21,7 @@ namespace TELVERIX.DataAccess
 
         public GetSeenVideosForChannelQuery(string channelId)
         {
+            GetParameters.Add("channelId", channelId);
             _channelId = channelId;
         }
 

@@ -13,7 +13,7 @@ namespace TELVERIX.Tests
     {
         static readonly Regex RowText = new Regex("^\\s*(AdControl)$|#(season_row_textViewTitle|episode_row_episodeTitle) \"(.*)\"|#episode_row_seenCheckbox (\\[.\\])");
 
-        static readonly string February = Month("2024-02-05"), January = Month("2024-01-10");
+        static readonly string March = Month("2024-03-01"), February = Month("2024-02-05"), January = Month("2024-01-10");
 
         static string Month(string day) => DateTime.Parse(day + "T12:00:00Z").ToLocalTime().ToString("MMMM yyyy");
 
@@ -37,12 +37,14 @@ namespace TELVERIX.Tests
         static void WaitForRows(DeviceProcess phone, params string[] rows) =>
             Assert.Equal(rows, Rows(phone.ScreenWhen(s => Rows(s).SequenceEqual(rows))));
 
-        static string OpenCatCorner(DeviceProcess phone)
+        static string OpenCatCorner(DeviceProcess phone) => OpenChannel(phone, "Cat Corner");
+
+        static string OpenChannel(DeviceProcess phone, string title)
         {
             phone.WaitForScreen("\"Welcome Ada Lovelace\"");
             phone.Run("tap text1 2");
-            var titles = phone.WaitForScreen("\"Cat Corner\"").Split('\n').Where(l => l.Contains("#subscription_row_title ")).ToList();
-            phone.Run("tap subscription_row_title " + (titles.FindIndex(l => l.EndsWith("\"Cat Corner\"")) + 1));
+            var titles = phone.WaitForScreen("\"" + title + "\"").Split('\n').Where(l => l.Contains("#subscription_row_title ")).ToList();
+            phone.Run("tap subscription_row_title " + (titles.FindIndex(l => l.EndsWith("\"" + title + "\"")) + 1));
             return phone.ScreenWhen(s => s.Contains("#season_row_textViewTitle") && s.Contains("#ShowDetails_header_total_season_number \""));
         }
 
@@ -100,6 +102,20 @@ namespace TELVERIX.Tests
             phone.Run("check episode_row_seenCheckbox 3");
             WaitForRows(phone, "ad", February, "Sleepy cat [ ]", "Cat vs cucumber [ ]", January, "Cat meets box [ ]");
             Assert.Empty(Seen(phone));
+        }
+
+        [Fact]
+        public async Task AfterASync_EachChannelPageShowsItsOwnSeenMarks()
+        {
+            await using var server = await TestServer.StartAsync();
+            var dataDir = Path.Combine(Path.GetTempPath(), "telverix-device-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(dataDir, ".local", "share"));
+            File.WriteAllText(Path.Combine(dataDir, ".local", "share", "firebase-database.json"), "{ \"u1_UCcats\": { \"cat1\": true }, \"u1_UCcook\": { \"cook2\": true } }");
+            using var phone = new DeviceProcess(server, dataDir);
+
+            Assert.Equal(new[] { "ad", February, "Sleepy cat [ ]", "Cat vs cucumber [ ]", January, "Cat meets box [x]" }, Rows(OpenCatCorner(phone)));
+            phone.Run("back");
+            Assert.Equal(new[] { "ad", March, "Pizza night [x]", January, "Bread basics [ ]" }, Rows(OpenChannel(phone, "Cooking Lab")));
         }
 
         [Fact]
